@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace tracking
+{
+    /// <summary>
+    /// Settings asset for tracking; it declares no fields of its own.
+    /// </summary>
+    public class TrackingConfig : common.ScriptableConfig<TrackingConfig>
+    {
+    }
+}
