@@ -4,8 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using m;
-using m.ui;
-using pinata;
 
 /// <summary>
 /// 下载内容管理系统

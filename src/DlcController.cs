@@ -1,6 +1,5 @@
 using UnityEngine;
 using m;
-using m.ui;
 using UnityEngine.UI;
 
 /// <summary>

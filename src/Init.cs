@@ -29,6 +29,9 @@ public class Init : MonoBehaviour {
 
         InstanceTemplate<DlcMgr>.instance.Initialize();
         InstanceTemplate<common.pointcut.PointcutMgr>.instance.Initialize();
+        InstanceTemplate<ResCacheMgr>.instance.Init();
+        InstanceTemplate<Dlc>.instance.Initialize();
+        InstanceTemplate<tracking.Tracking>.instance.Initialize();
 
 
         // For TestInit
@@ -85,6 +88,7 @@ public class Init : MonoBehaviour {
                 Debug.LogError(msg);
             };
 
+            LuaLoaders.CheckAirLuaExist();
             Lua.scriptLoader = LuaLoaders.ScriptLoader;
             Lua.typeLoader = LuaLoaders.TypeLoader;
 

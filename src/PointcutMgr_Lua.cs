@@ -13,7 +13,7 @@ class PointcutMgr_Lua
         // The id "Play" is ignored entirely: nothing is entered and no callback runs.
         if (!"Play".Equals(id))
         {
-            Dictionary<string, ILimitation> currentValues = new Dictionary<string, ILimitation>();
+            Dictionary<string, ILimitation> currentValues = InstanceTemplate<PointcutMgr>.instance.GetPointcut(id).limitations;
             if (parameter != null)
             {  //  获取Lua穿过来的值  该参数数据带有currentValue值  如累计分享  ->  设置当前分享次数值
                 lua.Api.lua_pushnil(Init.luaVm);
@@ -22,9 +22,8 @@ class PointcutMgr_Lua
                 {
                     string key = lua.Api.lua_tostring(Init.luaVm, -2);
                     var value = Init.luaVm.ValueAt(-1);
-                    // Each key must already exist in currentValues, or the indexer throws
-                    // KeyNotFoundException; values are cast to int first, so fractions are
-                    // dropped.
+                    // Each key names one of the pointcut's limitations; values are cast to int
+                    // first, so fractions are dropped.
                     currentValues[key].currentValue = (float)(int)value;
                     lua.Api.lua_pop(Init.luaVm, 1);
                 }

@@ -128,7 +128,10 @@ public class ResCacheMgr : InstanceTemplate<ResCacheMgr>
 
     public void SetData(List<Preloader.LevelRes> data)
     {
-   
+        foreach (var levelRes in data)
+        {
+            levelsRes[levelRes.levelName] = levelRes;
+        }
     }
 
     public Object LoadIfExists(string path)

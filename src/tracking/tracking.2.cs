@@ -24,6 +24,7 @@ namespace tracking {
 
     public enum Channel {
         TalkingData,
+        MTA,
 
         /// <summary>
         /// Sentinels marking the end of real channels; not channels themselves.

@@ -1,0 +1,65 @@
+// The start: does Unity's part for the boot scene (its objects and the PlayMaker state machine's
+// steps), then plays the boot steps on the engine stand-in, printing each step and FSM event.
+using System;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
+
+class Program
+{
+    static PlayMakerFSM fsm;
+    static int eventsSeen;
+
+    static void Main()
+    {
+        var camera = new GameObject("Main Camera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        camera.AddComponent<PostProcessLayer>();
+
+        var boot = new GameObject("Init");
+        fsm = boot.AddComponent<PlayMakerFSM>();
+        var init = boot.AddComponent<Init>();
+        EngineHost.Step();
+
+        Console.WriteLine("step: CheckNetWork");
+        init.CheckNetWork();
+        if (!Received("CE_Network_Reachable"))
+        {
+            return;
+        }
+
+        Console.WriteLine("step: InitFed");
+        init.InitFed();
+        Console.WriteLine("step: CheckInitFedSuccess");
+        init.CheckInitFedSuccess();
+        if (!Received("CE_Fed_Inited"))
+        {
+            return;
+        }
+
+        Console.WriteLine("step: DownloadDlc");
+        init.DownloadDlc();
+        var dlc = InstanceTemplate<DlcMgr>.instance;
+        // The DLC check ends once the index is in and no mandatory pack is missing; the downloads
+        // run in real time, so each frame also waits a little.
+        for (int frame = 0; frame < 1000 && !(dlc.isReadyForDownloading && !dlc.hasRequiredBundles); frame++)
+        {
+            EngineHost.Step();
+            Thread.Sleep(10);
+        }
+        Console.WriteLine("DownloadDlc done: index " + (dlc.isReadyForDownloading ? "ready" : "not ready")
+            + ", mandatory packs " + (dlc.hasRequiredBundles ? "missing" : "in place"));
+    }
+
+    static bool Received(string name)
+    {
+        bool found = false;
+        for (; eventsSeen < fsm.receivedEvents.Count; eventsSeen++)
+        {
+            Console.WriteLine("event: " + fsm.receivedEvents[eventsSeen]);
+            found |= fsm.receivedEvents[eventsSeen] == name;
+        }
+        return found;
+    }
+}

@@ -1,0 +1,4 @@
+-- The project's Lua extension library entry.
+local Velrerex = {}
+
+return Velrerex

@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Builds the boot scene as the example does, on a fresh engine state and data folder.
+    /// </summary>
+    public static class Scene
+    {
+        static IDisposable server;
+
+        public static void Clear()
+        {
+            EngineHost.Reset();
+            EngineHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(EngineHost.persistentDataPath);
+        }
+
+        public static Init Boot()
+        {
+            Clear();
+            var camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+            camera.AddComponent<PostProcessLayer>();
+            var boot = new GameObject("Init");
+            boot.AddComponent<PlayMakerFSM>();
+            var init = boot.AddComponent<Init>();
+            EngineHost.Step();
+            return init;
+        }
+
+        public static void StartServer()
+        {
+            if (server == null)
+            {
+                server = GameServer.Server.Start();
+            }
+        }
+
+        /// <summary>
+        /// Steps frames until the condition holds; real-time work (HTTP) gets a little time each frame.
+        /// </summary>
+        public static bool StepUntil(Func<bool> done, int maxFrames = 600)
+        {
+            for (int i = 0; i < maxFrames; i++)
+            {
+                if (done())
+                {
+                    return true;
+                }
+                EngineHost.Step();
+                Thread.Sleep(5);
+            }
+            return done();
+        }
+    }
+}
