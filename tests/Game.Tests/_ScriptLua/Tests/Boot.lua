@@ -1,0 +1,1 @@
+return package.loaded.Velrerex ~= nil and import("Init") ~= nil
