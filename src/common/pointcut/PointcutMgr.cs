@@ -62,8 +62,8 @@ namespace common.pointcut
         }
 
         /// <summary>
-        /// values gets the pointcut's limitations to update first; then the entry counts and the ad
-        /// shows if the pointcut could show. An unknown id is ignored.
+        /// values gets the pointcut's limitations to update first; then the ad shows if the pointcut
+        /// could show, else the entry counts. An unknown id is ignored.
         /// </summary>
         public void EnterPoint(string id, Action<Dictionary<string, ILimitation>> values, Action onShow,
             Action<bool> onTrigger, Action<int, int> onComplete)
@@ -75,10 +75,13 @@ namespace common.pointcut
             }
 
             values(pointcut.limitations);
-            ++pointcut.reach;
             if (pointcut.CouldShow())
             {
                 Show(pointcut, onShow, onTrigger, onComplete);
+            }
+            else
+            {
+                ++pointcut.reach;
             }
         }
 
