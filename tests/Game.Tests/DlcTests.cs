@@ -1,0 +1,135 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class DlcTests
+    {
+        static DlcMgr mgr => InstanceTemplate<DlcMgr>.instance;
+
+        static bool Has(string pack) => mgr.GetBundleInfo(pack).downloaded;
+
+        static Init Boot(byte[] stored = null)
+        {
+            Scene.StartServer();
+            InstanceTemplate<DlcMgr>.DestoryInstance();
+            Dlc.DestoryInstance();
+            var init = Scene.Boot();
+            if (stored != null)
+            {
+                File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "Dlc", "Sound_Mandatory.pack"), stored);
+            }
+            init.InitFed();
+            init.DownloadDlc();
+            Assert.True(Scene.StepUntil(() => mgr.isReadyForDownloading && !mgr.hasRequiredBundles));
+            return init;
+        }
+
+        [Fact]
+        public void BootDownloadsMandatoryPacks()
+        {
+            Boot();
+            Assert.Equal(38, new FileInfo(Path.Combine(Application.persistentDataPath, "Dlc", "Sound_Mandatory.pack")).Length);
+            Assert.Equal(5, mgr.GetAllPacks(DlcIndex.Demand.OnDemand).Length);
+            Scene.StepUntil(() => false, 30);
+            Assert.Equal(177, Dlc.instance.totalBytesRemaining);
+            Assert.False(Dlc.instance.allowDownload);
+        }
+
+        [Fact]
+        public void BootArrangesOnDemandPacksAfterBrokenFile()
+        {
+            Boot(new byte[3]);
+            Assert.True(Scene.StepUntil(() => !Dlc.instance.hasAnyUpdate));
+            Assert.True(Dlc.instance.allowDownload);
+        }
+
+        [Fact]
+        public void BootWithoutServerHasNoPacks()
+        {
+            var fed = Path.Combine(AppContext.BaseDirectory, "Fed.json");
+            var text = File.ReadAllText(fed);
+            File.WriteAllText(fed, "{\"DlcServer\": \"http://127.0.0.1:1/dlc/\"}");
+            try
+            {
+                Boot();
+            }
+            finally
+            {
+                File.WriteAllText(fed, text);
+            }
+            Assert.Empty(mgr.GetAllPacks(DlcIndex.Demand.OnDemand));
+            Assert.False(Dlc.instance.hasAnyUpdate);
+        }
+
+        [Fact]
+        public void DlcDownloadsWithPermissionInPriorityOrder()
+        {
+            Boot();
+            var dlc = Dlc.instance;
+            int arranged = 0;
+            dlc.onNewDownloadArranged += () => arranged++;
+            Action run = null;
+            Assert.True(dlc.CheckBundleUpdate("Icons_OnDemand.pack", a => run = a));
+            Assert.Equal(0, arranged);
+            run();
+            run();
+            Assert.Equal(2, arranged);
+            Assert.True(Scene.StepUntil(() => Has("Icons_OnDemand.pack")));
+            Assert.False(dlc.CheckBundleUpdate("Icons_OnDemand.pack"));
+            Assert.False(dlc.CheckBundleUpdate("None.pack"));
+            Assert.Equal(177, dlc.totalBytes);
+            Assert.Equal(37, dlc.totalBytesDownloaded);
+            Assert.Equal(140, dlc.totalBytesRemaining);
+            Assert.Equal(37f / 177, dlc.progress);
+            Assert.True(dlc.hasAnyDownloadings && dlc.hasAnyUpdate);
+
+            Dlc.maxDownloadThread = 1;
+            dlc.ArrangeAllOnDemandPacks();
+            Assert.True(dlc.CheckBundleUpdate("Extra_OnDemand.pack"));
+            Assert.Equal(7, arranged);
+            Assert.True(Scene.StepUntil(() => Has("Event_Basic.pack")));
+            Assert.True(Has("Skills_Basic.pack") && !Has("Extra_OnDemand.pack"));
+            Assert.True(Scene.StepUntil(() => !dlc.hasAnyUpdate));
+            Dlc.maxDownloadThread = 2;
+            Assert.False(dlc.hasAnyDownloadings);
+            Assert.Equal(1f, dlc.progress);
+            Dlc.DestoryInstance();
+            Dlc.instance.Initialize();
+            Assert.True(Dlc.instance.allowDownload);
+        }
+
+        [Fact]
+        public void ControllerFollowsDownloadsUntilDestroyed()
+        {
+            Scene.Clear();
+            Dlc.DestoryInstance();
+            var go = new GameObject("DlcController");
+            var controller = go.AddComponent<DlcController>();
+            Assert.Same(controller, DlcController.current);
+            Assert.Single(Dlc.instance.onNewDownloadArranged.GetInvocationList());
+            UnityEngine.Object.Destroy(go);
+            EngineHost.Step();
+            Assert.Null(DlcController.current);
+            Assert.Null(Dlc.instance.onNewDownloadArranged);
+        }
+
+        [Fact]
+        public void SoundPackReloadsSoundTable()
+        {
+            SoundMgr.DestoryInstance();
+            Scene.StartServer();
+            InstanceTemplate<DlcMgr>.DestoryInstance();
+            var init = Scene.Boot();
+            SoundMgr.instance.Initialize();
+            var shift = SoundMgr.instance.GetSoundEvent("s_screen_shift");
+            init.InitFed();
+            init.DownloadDlc();
+            Assert.True(Scene.StepUntil(() => mgr.isReadyForDownloading && !mgr.hasRequiredBundles));
+            Assert.NotSame(shift, SoundMgr.instance.GetSoundEvent("s_screen_shift"));
+            Assert.NotNull(SoundMgr.instance.GetSoundEvent("s_screen_shift"));
+        }
+    }
+}
