@@ -11,20 +11,19 @@ namespace Game.Tests
 
         static bool Has(string pack) => mgr.GetBundleInfo(pack).downloaded;
 
-        static Init Boot(byte[] stored = null)
+        static void Boot(Action before = null, bool server = true)
         {
-            Scene.StartServer();
+            if (server)
+            {
+                Scene.StartServer();
+            }
             InstanceTemplate<DlcMgr>.DestoryInstance();
             Dlc.DestoryInstance();
             var init = Scene.Boot();
-            if (stored != null)
-            {
-                File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "Dlc", "Sound_Mandatory.pack"), stored);
-            }
+            before?.Invoke();
             init.InitFed();
             init.DownloadDlc();
             Assert.True(Scene.StepUntil(() => mgr.isReadyForDownloading && !mgr.hasRequiredBundles));
-            return init;
         }
 
         [Fact]
@@ -41,7 +40,7 @@ namespace Game.Tests
         [Fact]
         public void BootArrangesOnDemandPacksAfterBrokenFile()
         {
-            Boot(new byte[3]);
+            Boot(() => File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "Dlc", "Sound_Mandatory.pack"), new byte[3]));
             Assert.True(Scene.StepUntil(() => !Dlc.instance.hasAnyUpdate));
             Assert.True(Dlc.instance.allowDownload);
         }
@@ -54,7 +53,7 @@ namespace Game.Tests
             File.WriteAllText(fed, "{\"DlcServer\": \"http://127.0.0.1:1/dlc/\"}");
             try
             {
-                Boot();
+                Boot(null, false);
             }
             finally
             {
@@ -120,14 +119,12 @@ namespace Game.Tests
         public void SoundPackReloadsSoundTable()
         {
             SoundMgr.DestoryInstance();
-            Scene.StartServer();
-            InstanceTemplate<DlcMgr>.DestoryInstance();
-            var init = Scene.Boot();
-            SoundMgr.instance.Initialize();
-            var shift = SoundMgr.instance.GetSoundEvent("s_screen_shift");
-            init.InitFed();
-            init.DownloadDlc();
-            Assert.True(Scene.StepUntil(() => mgr.isReadyForDownloading && !mgr.hasRequiredBundles));
+            SoundEvent shift = null;
+            Boot(() =>
+            {
+                SoundMgr.instance.Initialize();
+                shift = SoundMgr.instance.GetSoundEvent("s_screen_shift");
+            });
             Assert.NotSame(shift, SoundMgr.instance.GetSoundEvent("s_screen_shift"));
             Assert.NotNull(SoundMgr.instance.GetSoundEvent("s_screen_shift"));
         }
