@@ -13,7 +13,7 @@ class PointcutMgr_Lua
         // The id "Play" is ignored entirely: nothing is entered and no callback runs.
         if (!"Play".Equals(id))
         {
-            Dictionary<string, ILimitation> currentValues = InstanceTemplate<PointcutMgr>.instance.GetPointcut(id).limitations;
+            Dictionary<string, ILimitation> currentValues = InstanceTemplate<PointcutMgr>.instance.GetPointcut(id)?.limitations;
             if (parameter != null)
             {  //  获取Lua穿过来的值  该参数数据带有currentValue值  如累计分享  ->  设置当前分享次数值
                 lua.Api.lua_pushnil(Init.luaVm);

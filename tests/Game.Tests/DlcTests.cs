@@ -9,6 +9,8 @@ namespace Game.Tests
     {
         static DlcMgr mgr => InstanceTemplate<DlcMgr>.instance;
 
+        static string Stored(string pack) => Path.Combine(Application.persistentDataPath, "Dlc", pack);
+
         static bool Has(string pack) => mgr.GetBundleInfo(pack).downloaded;
 
         static void Boot(Action before = null, bool server = true)
@@ -30,7 +32,7 @@ namespace Game.Tests
         public void BootDownloadsMandatoryPacks()
         {
             Boot();
-            Assert.Equal(38, new FileInfo(Path.Combine(Application.persistentDataPath, "Dlc", "Sound_Mandatory.pack")).Length);
+            Assert.Equal(38, new FileInfo(Stored("Sound_Mandatory.pack")).Length);
             Assert.Equal(5, mgr.GetAllPacks(DlcIndex.Demand.OnDemand).Length);
             Scene.StepUntil(() => false, 30);
             Assert.Equal(177, Dlc.instance.totalBytesRemaining);
@@ -40,8 +42,13 @@ namespace Game.Tests
         [Fact]
         public void BootArrangesOnDemandPacksAfterBrokenFile()
         {
-            Boot(() => File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "Dlc", "Sound_Mandatory.pack"), new byte[3]));
+            Boot(() =>
+            {
+                File.WriteAllBytes(Stored("Sound_Mandatory.pack"), new byte[3]);
+                File.WriteAllBytes(Stored("Icons_OnDemand.pack"), new byte[37]);
+            });
             Assert.True(Scene.StepUntil(() => !Dlc.instance.hasAnyUpdate));
+            Assert.Equal(new byte[37], File.ReadAllBytes(Stored("Icons_OnDemand.pack")));
             Assert.True(Dlc.instance.allowDownload);
         }
 

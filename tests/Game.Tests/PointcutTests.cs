@@ -20,6 +20,7 @@ namespace Game.Tests
             var m = Boot();
             m["log"] = "";
             m.InvokeStatic("enter", "Play");
+            m.InvokeStatic("enter", "None");
             m.InvokeStatic("enter", "ShareGift", 2);
             m.InvokeStatic("enter", "ShareGift", 2);
             EngineHost.Step(3);
