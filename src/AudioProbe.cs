@@ -16,6 +16,7 @@ public class AudioProbe : MonoBehaviour
         public AudioConfig config;
         public AudioProbe probe;
         public AudioSource source;
+        public bool paused;
 
         public AudioInstance(AudioSource source, AudioProbe probe, AudioConfig config)
         {
@@ -48,6 +49,7 @@ public class AudioProbe : MonoBehaviour
             if (source != null)
             {
                 source.Pause();
+                paused = true;
             }
         }
 
@@ -56,6 +58,7 @@ public class AudioProbe : MonoBehaviour
             if (source != null)
             {
                 source.UnPause();
+                paused = false;
             }
         }
 
@@ -66,6 +69,7 @@ public class AudioProbe : MonoBehaviour
         {
             if (source != null)
             {
+                paused = false;
                 if (stopTime == 0)
                 {
                     source.Stop();
@@ -235,7 +239,7 @@ public class AudioProbe : MonoBehaviour
             // Every entry in playingSources has a source, so it can be read here without a check.
             foreach (AudioInstance inst in bank.playingSources)
             {
-                if (inst.source.isPlaying)
+                if (inst.source.isPlaying || inst.paused)
                 {
                     temp.Add(inst);
                 }
