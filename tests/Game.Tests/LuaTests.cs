@@ -98,12 +98,12 @@ namespace Game.Tests
             var go = new GameObject("Tab");
             go.SetActive(false);
             var lb = go.AddComponent<LuaBehaviour>();
-            lb.luaScript = "Tests.Tab";
+            lb.luaScript = "Tests.Msg";
             go.SetActive(true);
             lb.SendLuaMessage("InitTabNum", 2);
             lb.SendLuaMessage("SetTabTitle", "none");
             lb.SendLuaMessage2("OnTabChangeActive");
-            Assert.Equal("Tab2Tab", Module("Tab")["got"]);
+            Assert.Equal("Tab2Tab", Module("Msg")["got"]);
         }
     }
 }

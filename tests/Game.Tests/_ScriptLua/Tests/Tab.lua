@@ -1,4 +1,4 @@
-local M = { got = "" }
-function M.InitTabNum(go, n) M.got = go.name .. n end
-function M.OnTabChangeActive(go) M.got = M.got .. go.name end
-return M
+local M = {log = ""}
+return setmetatable(M, {__index = function(_, k)
+    return function(_, a) M.log = M.log .. k:sub(-6) .. (tonumber(a) or "") end
+end})
