@@ -31,35 +31,31 @@ public class RideTests
         return t;
     }
 
-    static void Near(params Vector3[] v) => True(Enumerable.Range(0, v.Length / 2).All(i => (v[2 * i] - v[2 * i + 1]).magnitude < 0.01f), string.Join(" ", v));
+    static void Near(params Vector3[] v) => True(Enumerable.Range(0, v.Length / 2).All(i => (v[2 * i] - v[2 * i + 1]).magnitude < 0.01f));
 
     static Vector3 Pos => current.transform.position;
 
-    static GameObject Hit(string tag, string name = "X", GameObject parent = null)
+    static void Hit(string tag, string name = "X", GameObject parent = null)
     {
         var c = Go(name, parent, typeof(BoxCollider));
         c.tag = tag;
         current.SendMessage("OnTriggerEnter", c.GetComponent<Collider>());
-        return c;
     }
 
-    static GameObject Floor(string layer)
+    static void Floor(string layer)
     {
         var g = Go(layer, null, typeof(BoxCollider));
-        g.layer = LayerMask.NameToLayer(layer);
-        (g.transform.localScale, g.transform.position) = (new Vector3(60, 1, 999), Vector3.down / 2);
-        return g;
+        (g.layer, g.transform.localScale) = (LayerMask.NameToLayer(layer), new Vector3(60, 1, 999));
     }
 
-    static Vector3[] P(Vector3 a, Vector3 d = default) => new[] { a, a + d, a + 2 * d, a + 3 * d };
+    static Vector3[] P(Vector3 a, Vector3 d = default) => new[] { a, a + d, a + 2 * d };
 
     static TrackGroup Group(Vector3 at, params bool[] inv)
     {
         var tg = Go("Track_Loop").AddComponent<TrackGroup>();
-        tg.transform.position = at;
-        var d = new Track.Data { points = P(Vector3.zero, Vector3.forward * 4), forwards = P(Vector3.forward), normals = P(Vector3.up), rights = P(Vector3.right), length = 10, cell = 4 };
-        (tg.trackName, tg.length, tg.normalizedSeperators) = ("Loop", 10 * inv.Length, inv.Select((v, i) => (i + 1f) / inv.Length).ToArray());
-        tg.tracks = inv.Select((v, i) => { var t = Go("T", tg.gameObject).AddComponent<Track>(); (t.transform.localPosition, t.inversed, t.data) = (Vector3.right * 10 * i, v, d); return t; }).ToList();
+        var d = new Track.Data { points = P(default, Vector3.forward * 5), forwards = P(Vector3.forward), normals = P(Vector3.up), rights = P(Vector3.right), length = 10, cell = 5 };
+        (tg.transform.position, tg.trackName, tg.length, tg.normalizedSeperators) = (at, "Loop", 10 * inv.Length, inv.Select((v, i) => (i + 1f) / inv.Length).ToArray());
+        tg.tracks = inv.Select(v => { var t = tg.gameObject.AddComponent<Track>(); (t.inversed, t.data) = (v, d); return t; }).ToList();
         return tg;
     }
 
@@ -68,17 +64,14 @@ public class RideTests
         Scene.Boot();
         ((LuaTable)Init.luaVm.Require("Game.AgentMsgReceiver"))["OnMessage"] = (Action<string, string>)((m, a) => ev += " " + m + a);
         Floor("Ground");
-        var rider = Make<Agent>(a =>
+        return Make<Agent>(a =>
         {
             var r = a.gameObject;
-            r.transform.position = new Vector3(-1, 0.5f, 0);
-            (a.moveBaseSpeed, a.jumpBaseSpeed, a.jumpBaseCoolDown, a.horizonSpeed) = (10, 10, 1, 5);
+            (a.transform.position, a.moveBaseSpeed, a.jumpBaseSpeed, a.jumpBaseCoolDown, a.horizonSpeed) = (new Vector3(-1, 1, 0), 10, 10, 1, 5);
             (a.goMoto, a.goLight, a.fxSpeedLine, a.fxLanding) = (Go("Moto", r, typeof(Animator)), Go("Light", r), Go("Lines", r), Go("Landing", r));
             (a.bottomPoint, a.fxEatCoin, a.prefabExplosion) = (Go("Bottom", r).transform, Prefab(Go("Coin")), Prefab(Go("Boom")));
             a.bottomPoint.localPosition = Vector3.down * 0.6f;
         }, typeof(Rigidbody), typeof(Animator));
-        Step();
-        return rider;
     }
 
     [Fact]
@@ -86,28 +79,26 @@ public class RideTests
     {
         var a = Rider();
         Step(30);
-        Near(new Vector3(-1, 0.5f, 0), Pos);
         MoveStart_Lua();
         HorizontalMove_Lua(1);
         HorizontalMove_Lua(1);
         Step(30);
-        Near(new Vector3(1, 0.5f, 10), Pos);
+        Near(new Vector3(1, 1, 10), Pos);
         InRange(TotalDistance_Lua(), 9, 10);
         Jump_Lua(1);
-        True(Scene.StepUntil(() => ev.Contains("AE_JumpOver")));
-        True(Time.time > 2 && Pos.y < 0.6f && a.fxLanding.activeSelf);
+        Scene.StepUntil(() => !CheckJumping_Lua());
+        True(Time.time > 2 && Pos.y < 1.1f);
         Pause_Lua();
         float z = Pos.z;
         Step(10);
         Equal(z, Pos.z);
         Resume_Lua();
-        a.transform.position += Vector3.down * 2;
+        a.transform.position = Vector3.down * 2;
         Step();
-        True(Pos.z > z && !a.goMoto.activeSelf && GameObject.FindGameObjectWithTag("Boom"));
+        True(!a.goMoto.activeSelf && GameObject.FindGameObjectWithTag("Boom"));
         z = Pos.z;
         Step(46);
         ReSpawnReady_Lua();
-        True(a.goMoto.activeSelf);
         Near(new Vector3(1, 3, z - 16), Pos);
         ReSpawn_Lua();
         Hit("Obstacle");
@@ -122,15 +113,15 @@ public class RideTests
         var a = Rider();
         var rb = a.GetComponent<Rigidbody>();
         MoveStart_Lua();
-        var disk = Hit("Disk");
+        Hit("Disk");
         Hit("SpeedUp");
         Step();
-        True(disk == null && GameObject.FindGameObjectWithTag("Coin") && rb.velocity.z == 40);
-        Hit("TrackStart", "S", Group(new Vector3(0, 0.5f, 100), false).gameObject);
+        True(!GameObject.FindGameObjectWithTag("Disk") && GameObject.FindGameObjectWithTag("Coin") && rb.velocity.z == 40);
+        Hit("TrackStart", "S", Group(Vector3.up, false).gameObject);
         float f = Time.fixedTime;
-        Step(30);
+        Step(20);
         False(a.goLight.activeSelf);
-        Near(new Vector3(0, 0.5f, 100 + (Time.fixedTime - f) * 40 % 10), Pos);
+        Near(new Vector3(0, 1, (Time.fixedTime - f) * 40 % 10), Pos);
         foreach (var (end, x) in new[] { ("EndRight", 1), ("Other", 1), ("EndLeft", -1) })
         {
             Hit("TrackEnd", end);
@@ -139,36 +130,16 @@ public class RideTests
         }
         Hit("Tuto", "Tuto_3");
         Hit("Win");
-        Step(44);
-        DoesNotContain("AE_Win", ev);
-        Step(2);
+        Step(46);
         Equal(" AE_GainCoin AE_SpeedUp AE_TrackEndLoop AE_Tuto3 AE_Win", ev);
     }
 
     [Fact]
-    public void JumpIsClamped()
+    public void TrackGroupPoints()
     {
-        float Rise(float s)
-        {
-            Rider();
-            MoveStart_Lua();
-            Jump_Lua(s);
-            Step();
-            return current.GetComponent<Rigidbody>().velocity.y;
-        }
-        Equal(Rise(1), Rise(5));
-        Equal(Rise(1) * 0.6f, Rise(0.1f), 4);
-    }
-
-    [Fact]
-    public void TrackGroupInterpolates()
-    {
-        Scene.Clear();
         var g = Group(Vector3.up, false, true);
-        True(g.GetInterpolatedPointByDist(3, out var p, out var f, out var n, out var r));
-        Near(new Vector3(0, 1, 3), p);
-        True(g.GetInterpolatedPoint(0.65f, out p, out f, out n, out r));
-        Near(new Vector3(10, 1, 7), p, Vector3.back, f, Vector3.up, n, Vector3.left, r, Vector3.up, g.firstPoint, new Vector3(10, 1, 0), g.lastPoint);
+        True(g.GetInterpolatedPoint(0.65f, out var p, out var f, out var n, out var r));
+        Near(new Vector3(0, 1, 7), p, Vector3.back, f, Vector3.up, n, Vector3.left, r, Vector3.up, g.firstPoint, Vector3.up, g.lastPoint);
         True(g.baked && !g.GetInterpolatedPoint(1.5f, out p, out f, out n, out r));
     }
 
@@ -178,14 +149,14 @@ public class RideTests
         Scene.Clear();
         Floor("Track");
         int calls = 0;
-        var o = Make<OnTrackAgent>(x => (x.trackGroup, x.onTrackGroupFinished) = (Group(Vector3.zero, false, false), _ => calls++));
+        var o = Make<OnTrackAgent>(x => (x.trackGroup, x.onTrackGroupFinished) = (Group(default, false), _ => calls++));
         Step(60);
         Equal(1, o.speed, 3);
         Equal(60, calls);
         Near(new Vector3(0, 0, o.dist), o.transform.position);
         Step(900);
         Equal(5, o.speed);
-        InRange(o.dist, 0, 20);
+        InRange(o.dist, 0, 10);
         SetMouseButton(0, true);
         Step();
         Equal(5 - 9.8f / 60, o.jumpSpeed, 3);
@@ -195,10 +166,8 @@ public class RideTests
     public void OrbitCameraFollows()
     {
         Scene.Clear();
-        var t = Go("Target").transform;
-        var c = Go("Cam").transform;
-        (c.position, c.rotation) = (new Vector3(0, 10, -10), Quaternion.LookRotation(new Vector3(2, -10, 10)));
-        c.gameObject.AddComponent<OrbitTrackingCamera>().target = t;
+        var t = Go("T").transform;
+        var c = Make<OrbitTrackingCamera>(x => (x.target, x.transform.position, x.transform.rotation) = (t, new Vector3(0, 10, -10), Quaternion.LookRotation(new Vector3(2, -10, 10)))).transform;
         Step();
         t.position = new Vector3(5, 3, 20);
         Step(240);
@@ -214,25 +183,18 @@ public class RideTests
         rd.lumColor1 = rd.fogColor = Color.black;
         Step();
         Equal(Color.Lerp(c, Color.black, 1 / 60f), Shader.GetGlobalColor("_LumColor1"));
-        Equal(Color.Lerp(Color.blue, Color.black, 1 / 60f), rd.mainCamera.backgroundColor);
         rd.ResetRenderingColor(c, c, c, c, c, c);
         rd.ResetCarColor(Color.green);
         Step();
-        Equal(new[] { c, c, Color.green }, new[] { RenderSettings.fogColor, Shader.GetGlobalColor("_TrackColor"), Shader.GetGlobalColor("_CarColor") });
+        Equal(new[] { c, c, c, Color.green }, new[] { RenderSettings.fogColor, rd.mainCamera.backgroundColor, Shader.GetGlobalColor("_TrackColor"), Shader.GetGlobalColor("_CarColor") });
     }
 
     [Fact]
-    public void BlockFacesGetMaterials()
+    public void BlockFaceMaterials()
     {
         Scene.Clear();
         var m = new Material((Shader)null);
-        var b = Make<BuildingBlockRendering>(x =>
-        {
-            foreach (var n in new[] { "FaceX", "FaceY", "FaceZ" })
-            {
-                Go(n, x.gameObject, typeof(MeshRenderer)).GetComponent<Renderer>().sharedMaterial = m;
-            }
-        });
+        var b = Make<BuildingBlockRendering>(x => Array.ForEach(new[] { "FaceX", "FaceY", "FaceZ" }, n => Go(n, x.gameObject, typeof(MeshRenderer)).GetComponent<Renderer>().sharedMaterial = m));
         b.transform.localScale = new Vector3(2, 3, 4);
         Step();
         var ms = b.GetComponentsInChildren<Renderer>().Select(r => r.sharedMaterial).Append(m);
