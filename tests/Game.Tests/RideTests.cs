@@ -81,13 +81,13 @@ public class RideTests
         Step(30);
         MoveStart_Lua();
         HorizontalMove_Lua(1);
-        HorizontalMove_Lua(1);
         Step(30);
+        HorizontalMove_Lua(1);
         Near(new Vector3(1, 1, 10), Pos);
         InRange(TotalDistance_Lua(), 9, 10);
         Jump_Lua(1);
         Scene.StepUntil(() => !CheckJumping_Lua());
-        True(Time.time > 2 && Pos.y < 1.1f);
+        True(Time.time > 3 && Pos.y < 1.1f);
         Pause_Lua();
         float z = Pos.z;
         Step(10);
@@ -156,7 +156,7 @@ public class RideTests
         Near(new Vector3(0, 0, o.dist), o.transform.position);
         Step(900);
         Equal(5, o.speed);
-        InRange(o.dist, 0, 10);
+        Equal(7.54, o.dist, 1);
         SetMouseButton(0, true);
         Step();
         Equal(5 - 9.8f / 60, o.jumpSpeed, 3);
