@@ -79,7 +79,7 @@ public class OnTrackAgent : MonoBehaviour
 			}
 
 
-			transform.position = onTrackPoint;
+			transform.position = onTrackPoint + onTrackNormal * distAlongNormal;
 			targetRotation = Quaternion.LookRotation(onTrackForward, onTrackNormal);
 			// Example: rotSpeed 0.8 at 60 fps blends about 1.3% of the way each frame.
 			transform.rotation = Quaternion.Slerp(transform.rotation, targetRotation, Time.deltaTime* rotSpeed);

@@ -159,7 +159,7 @@ public class RideTests
         Equal(7.54, o.dist, 1);
         SetMouseButton(0, true);
         Step();
-        Equal(5 - 9.8f / 60, o.jumpSpeed, 3);
+        Equal(0.0806, o.transform.position.y, 3);
     }
 
     [Fact]
