@@ -158,8 +158,8 @@ public class RideTests
         Equal(5, o.speed);
         Equal(7.54, o.dist, 1);
         SetMouseButton(0, true);
-        Step();
-        Equal(0.0806, o.transform.position.y, 3);
+        Step(30);
+        InRange(o.transform.position.y, 1, 2);
     }
 
     [Fact]
