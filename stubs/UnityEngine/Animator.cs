@@ -28,37 +28,19 @@ namespace UnityEngine
         /// </summary>
         public List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
 
-        private readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
-
         public T[] GetBehaviours<T>() where T : StateMachineBehaviour
         {
             return behaviours.OfType<T>().ToArray();
         }
 
-        /// <summary>
-        /// A trigger stays set until a transition uses it; none runs here.
-        /// </summary>
+        // No transition runs here, so nothing uses the trigger.
         public void SetTrigger(string name)
         {
-            bools[name] = true;
-        }
-
-        /// <summary>
-        /// Reads a bool or trigger parameter.
-        /// </summary>
-        public bool GetBool(string name)
-        {
-            bool value;
-            bools.TryGetValue(name, out value);
-            return value;
         }
     }
 
     public sealed class AnimationEvent
     {
         public string stringParameter { get; set; }
-        public float floatParameter { get; set; }
-        public int intParameter { get; set; }
-        public string functionName { get; set; }
     }
 }

@@ -5,15 +5,11 @@ namespace UnityEngine
     {
         Skybox = 1,
         Color = 2,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4,
     }
 
     public sealed class Camera : Behaviour
     {
         public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(49f / 255f, 77f / 255f, 121f / 255f, 5f / 255f);

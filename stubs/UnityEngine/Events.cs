@@ -15,11 +15,6 @@ namespace UnityEngine.Events
             calls.Add(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            calls.RemoveAll(c => c == call);
-        }
-
         public void Invoke()
         {
             // A copy, so listeners may add or remove listeners while the event runs.
@@ -37,11 +32,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             calls.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            calls.RemoveAll(c => c == call);
         }
 
         public void Invoke(T0 arg0)

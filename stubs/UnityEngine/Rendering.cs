@@ -7,9 +7,6 @@ namespace UnityEngine
     public enum RenderTextureFormat
     {
         ARGB32 = 0,
-        Depth = 1,
-        ARGBHalf = 2,
-        Default = 7,
     }
 
     public class RenderTexture : Texture
@@ -46,7 +43,7 @@ namespace UnityEngine
         /// Hands back a released temporary texture of the same size, depth and format, else a new
         /// one.
         /// </summary>
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
         {
             for (int i = 0; i < released.Count; i++)
             {
@@ -71,42 +68,27 @@ namespace UnityEngine
 
     public sealed class Shader : Object
     {
-        private static readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        private static readonly Dictionary<string, Vector4> vectors = new Dictionary<string, Vector4>();
+        private static readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
 
         private Shader()
         {
         }
 
+        // Nothing reads the floats back.
         public static void SetGlobalFloat(string name, float value)
         {
-            floats[name] = value;
         }
 
-        public static float GetGlobalFloat(string name)
-        {
-            float value;
-            floats.TryGetValue(name, out value);
-            return value;
-        }
-
-        public static Vector4 GetGlobalVector(string name)
-        {
-            Vector4 value;
-            vectors.TryGetValue(name, out value);
-            return value;
-        }
-
-        // Colours and vectors share one store, as in Unity.
         public static void SetGlobalColor(string name, Color value)
         {
-            vectors[name] = new Vector4(value.r, value.g, value.b, value.a);
+            colors[name] = value;
         }
 
         public static Color GetGlobalColor(string name)
         {
-            Vector4 v = GetGlobalVector(name);
-            return new Color(v.x, v.y, v.z, v.w);
+            Color value;
+            colors.TryGetValue(name, out value);
+            return value;
         }
     }
 

@@ -13,16 +13,11 @@ namespace UnityEngine
         public Transform transform => m_GameObject.transform;
         public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
 
-        public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
         public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-        public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
-        public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
-        public void SendMessage(string methodName) => m_GameObject.SendMessage(methodName);
         public void SendMessage(string methodName, object value) => m_GameObject.SendMessage(methodName, value);
         public void SendMessage(string methodName, SendMessageOptions options) => m_GameObject.SendMessage(methodName, options);
         public void SendMessage(string methodName, object value, SendMessageOptions options) => m_GameObject.SendMessage(methodName, value, options);
@@ -51,10 +46,6 @@ namespace UnityEngine
             }
             return Engine.StartCoroutine(this, routine);
         }
-
-        public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(this, routine, null);
-        public void StopCoroutine(Coroutine routine) => Engine.StopCoroutines(this, null, routine);
-        public void StopAllCoroutines() => Engine.StopCoroutines(this, null, null);
     }
 
     public class ScriptableObject : Object
@@ -87,7 +78,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator routine;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;
         internal int lastFrame;

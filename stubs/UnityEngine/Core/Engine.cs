@@ -17,7 +17,7 @@ namespace UnityEngine
         public static int graphicsShaderLevel = 50;
         public static int systemMemorySize = 4096;
         public static string deviceUniqueIdentifier = Guid.NewGuid().ToString("N");
-        public static Resolution currentResolution = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+        public static Resolution currentResolution = new Resolution { width = 1920, height = 1080 };
 
         // One call per frame: timed destroys, Start, FixedUpdate and physics (fixed steps due), Update,
         // coroutines, LateUpdate, end-of-frame destroys.
@@ -166,7 +166,7 @@ namespace UnityEngine
                 if (c is MonoBehaviour mb && !mb.destroyed)
                 {
                     Disable(mb);
-                    StopCoroutines(mb, null, null);
+                    StopCoroutines(mb);
                 }
             }
             foreach (Transform child in go.transform.children.ToArray())
@@ -251,7 +251,7 @@ namespace UnityEngine
                 if (c is MonoBehaviour mb)
                 {
                     Disable(mb);
-                    StopCoroutines(mb, null, null);
+                    StopCoroutines(mb);
                     if (mb.awoken)
                     {
                         CallOn(mb, "OnDestroy");
@@ -272,7 +272,7 @@ namespace UnityEngine
             {
                 if (c is MonoBehaviour mb && !mb.destroyed)
                 {
-                    StopCoroutines(mb, null, null);
+                    StopCoroutines(mb);
                     if (mb.awoken)
                     {
                         CallOn(mb, "OnDestroy");
@@ -292,18 +292,18 @@ namespace UnityEngine
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            Coroutine co = new Coroutine { owner = owner, routine = routine };
+            Coroutine co = new Coroutine { owner = owner };
             co.stack.Push(routine);
             coroutines.Add(co);
             Advance(co);
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, IEnumerator routine, Coroutine which)
+        internal static void StopCoroutines(MonoBehaviour owner)
         {
             foreach (Coroutine co in coroutines)
             {
-                if (co.owner == (object)owner && (routine == null || co.routine == routine) && (which == null || co == which))
+                if (co.owner == (object)owner)
                 {
                     co.done = true;
                 }
@@ -434,7 +434,7 @@ namespace UnityEngine
             {
                 if (c is MonoBehaviour mb)
                 {
-                    StopCoroutines(mb, null, null);
+                    StopCoroutines(mb);
                 }
             }
             go.transform.children.ForEach(t => Unregister(t.gameObject));

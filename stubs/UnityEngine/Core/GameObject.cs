@@ -49,7 +49,6 @@ namespace UnityEngine
             }
         }
 
-        public bool CompareTag(string tag) => this.tag == tag;
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
         // Adds the [RequireComponent] ones first; a Transform type replaces the Transform (RectTransform).
@@ -57,12 +56,9 @@ namespace UnityEngine
         {
             foreach (RequireComponent r in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                if (r.m_Type0 != componentType && GetComponent(r.m_Type0) == null)
                 {
-                    if (t != null && t != componentType && GetComponent(t) == null)
-                    {
-                        AddComponent(t);
-                    }
+                    AddComponent(r.m_Type0);
                 }
             }
             if (typeof(Transform).IsAssignableFrom(componentType))
@@ -81,9 +77,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => components.Find(type.IsInstanceOfType);
-        public T[] GetComponents<T>() => Collect<T>(false, true);
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-        public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)Array.Find(Collect<Component>(true, includeInactive), typeof(T).IsInstanceOfType);
+        public T GetComponentInChildren<T>() => (T)(object)Array.Find(Collect<Component>(true, false), typeof(T).IsInstanceOfType);
         public T[] GetComponentsInChildren<T>() => Collect<T>(true, false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Collect<T>(true, includeInactive);
 
@@ -126,7 +120,6 @@ namespace UnityEngine
             }
         }
 
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
 

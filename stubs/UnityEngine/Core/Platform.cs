@@ -8,32 +8,22 @@ namespace UnityEngine
 {
     public class Time
     {
-        static float m_FixedDeltaTime = 0.02f;
-
-        public static float deltaTime => Engine.inFixedUpdate ? m_FixedDeltaTime : Engine.frameDeltaTime;
-        public static float fixedDeltaTime { get { return m_FixedDeltaTime; } set { m_FixedDeltaTime = value; } }
+        public static float deltaTime => Engine.inFixedUpdate ? fixedDeltaTime : Engine.frameDeltaTime;
+        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float time => (float)(Engine.inFixedUpdate ? Engine.fixedTime : Engine.time);
         public static float fixedTime => (float)Engine.fixedTime;
         public static float realtimeSinceStartup => (float)Engine.time;
-        public static int frameCount => Engine.frameCount;
     }
 
     public enum NetworkReachability
     {
         NotReachable = 0,
-        ReachableViaCarrierDataNetwork = 1,
         ReachableViaLocalAreaNetwork = 2,
     }
 
     public enum SystemLanguage
     {
-        Afrikaans = 0, Arabic = 1, Basque = 2, Belarusian = 3, Bulgarian = 4, Catalan = 5, Chinese = 6, Czech = 7,
-        Danish = 8, Dutch = 9, English = 10, Estonian = 11, Faroese = 12, Finnish = 13, French = 14, German = 15,
-        Greek = 16, Hebrew = 17, Hungarian = 18, Hugarian = 18, Icelandic = 19, Indonesian = 20, Italian = 21,
-        Japanese = 22, Korean = 23, Latvian = 24, Lithuanian = 25, Norwegian = 26, Polish = 27, Portuguese = 28,
-        Romanian = 29, Russian = 30, SerboCroatian = 31, Slovak = 32, Slovenian = 33, Spanish = 34, Swedish = 35,
-        Thai = 36, Turkish = 37, Ukrainian = 38, Vietnamese = 39, ChineseSimplified = 40, ChineseTraditional = 41,
-        Unknown = 42,
+        Chinese = 6, English = 10, ChineseSimplified = 40, ChineseTraditional = 41,
     }
 
     public class Application
@@ -115,7 +105,6 @@ namespace UnityEngine
     public class Debug
     {
         public static void Log(object message) => Console.Out.WriteLine(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Console.Error.WriteLine(message);
         public static void LogError(object message) => Console.Error.WriteLine(message);
         public static void LogException(Exception exception) => Console.Error.WriteLine(exception);
@@ -166,16 +155,10 @@ namespace UnityEngine
         }
 
         public static int GetInt(string key, int defaultValue) => Get(key, defaultValue);
-        public static int GetInt(string key) => Get(key, 0);
         public static float GetFloat(string key, float defaultValue) => Get(key, defaultValue);
         public static float GetFloat(string key) => Get(key, 0f);
-        public static string GetString(string key, string defaultValue) => Get(key, defaultValue);
-        public static string GetString(string key) => Get(key, "");
         public static void SetInt(string key, int value) => Data[key] = value;
         public static void SetFloat(string key, float value) => Data[key] = value;
-        public static void SetString(string key, string value) => Data[key] = value;
-        public static bool HasKey(string key) => Data.ContainsKey(key);
-        public static void DeleteKey(string key) => Data.Remove(key);
 
         public static void Save()
         {
