@@ -10,11 +10,6 @@ namespace UnityEngine
     {
         byte[] m_Bytes;
 
-        public TextAsset(string text)
-        {
-            m_Bytes = Encoding.UTF8.GetBytes(text);
-        }
-
         internal TextAsset(byte[] bytes)
         {
             m_Bytes = bytes;
@@ -56,22 +51,12 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-        {
-            Sprite s = new Sprite();
-            s.texture = texture;
-            s.rect = rect;
-            return s;
-        }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
     }
 
     public sealed class AudioClip : Object
     {
         public int samples { get; private set; }
-        public int channels { get; private set; }
         public int frequency { get; private set; }
         public float length => frequency > 0 ? (float)samples / frequency : 0;
 
@@ -80,7 +65,6 @@ namespace UnityEngine
             AudioClip c = new AudioClip();
             c.name = name;
             c.samples = lengthSamples;
-            c.channels = channels;
             c.frequency = frequency;
             return c;
         }
@@ -89,7 +73,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone => true;
-        public float progress => 1;
     }
 
     public class ResourceRequest : AsyncOperation
@@ -136,7 +119,5 @@ namespace UnityEngine.Audio
         internal AudioMixerGroup()
         {
         }
-
-        public AudioMixer audioMixer { get; internal set; }
     }
 }

@@ -41,19 +41,9 @@ namespace UnityEngine
         }
     }
 
-    public struct RaycastHit
-    {
-        public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
-        public float distance { get; set; }
-        public Collider collider { get; internal set; }
-        public Transform transform => collider?.transform;
-    }
-
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
     }
 
     public class BoxCollider : Collider
@@ -85,19 +75,13 @@ namespace UnityEngine
 
     public class Physics
     {
-        public const int IgnoreRaycastLayer = 1 << 2;
-        public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
-
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => Raycast(ray, out RaycastHit hit, maxDistance, layerMask);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => Cast(ray.origin, ray.origin + ray.direction * Math.Min(maxDistance, 1e7f), layerMask, out hitInfo);
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers) => Cast(start, end, layerMask, out RaycastHit hit);
+        public static bool Raycast(Ray ray, float maxDistance, int layerMask) => Cast(ray.origin, ray.origin + ray.direction * Math.Min(maxDistance, 1e7f), layerMask);
+        public static bool Linecast(Vector3 start, Vector3 end, int layerMask) => Cast(start, end, layerMask);
 
         // The segment a..b against the enabled BoxColliders of active objects in the mask, each in its transform's
         // space (slab test); a segment that starts inside a box does not hit it.
-        static bool Cast(Vector3 a, Vector3 b, int layerMask, out RaycastHit hit)
+        static bool Cast(Vector3 a, Vector3 b, int layerMask)
         {
-            hit = new RaycastHit { distance = float.MaxValue };
             foreach (GameObject go in Engine.objects)
             {
                 foreach (Component c in go.activeInHierarchy && ((1 << go.layer) & layerMask) != 0 ? go.components : new List<Component>())
@@ -108,7 +92,7 @@ namespace UnityEngine
                     }
                     Vector3 la = go.transform.InverseTransformPoint(a) - box.center, d = go.transform.InverseTransformPoint(b) - box.center - la;
                     float t0 = 0, t1 = 1;
-                    Vector3 n = Vector3.zero;
+                    bool entered = false;
                     for (int k = 0; k < 3 && t0 <= t1; k++)
                     {
                         float h = Math.Abs(box.size[k]) / 2, e1 = (-h - la[k]) / d[k], e2 = (h - la[k]) / d[k];
@@ -120,20 +104,17 @@ namespace UnityEngine
                         if (Math.Min(e1, e2) >= t0)
                         {
                             t0 = Math.Min(e1, e2);
-                            n = Vector3.zero;
-                            n[k] = e1 < e2 ? -1 : 1;
+                            entered = true;
                         }
                         t1 = Math.Min(t1, Math.Max(e1, e2));
                     }
-                    float dist = (b - a).magnitude * t0;
-                    if (t0 <= t1 && n != Vector3.zero && dist < hit.distance)
+                    if (t0 <= t1 && entered)
                     {
-                        hit = new RaycastHit { point = a + (b - a) * t0, distance = dist, normal = go.transform.TransformDirection(n), collider = box };
+                        return true;
                     }
                 }
             }
-            hit = hit.collider != null ? hit : new RaycastHit();
-            return hit.collider != null;
+            return false;
         }
     }
 }

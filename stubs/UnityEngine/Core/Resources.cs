@@ -154,7 +154,7 @@ namespace UnityEngine
             AudioMixer mixer = new AudioMixer();
             foreach (string path in File.ReadAllLines(file).Select(l => l.Trim()).Where(l => l.Length > 0))
             {
-                mixer.groups.Add(new AudioMixerGroup { path = path, name = path.Substring(path.LastIndexOf('/') + 1), audioMixer = mixer });
+                mixer.groups.Add(new AudioMixerGroup { path = path, name = path.Substring(path.LastIndexOf('/') + 1) });
             }
             return mixer;
         }

@@ -10,26 +10,19 @@ namespace UnityEngine.Purchasing
     {
         Consumable,
         NonConsumable,
-        Subscription,
     }
 
     public enum PurchaseFailureReason
     {
-        PurchasingUnavailable,
-        ExistingPurchasePending,
-        ProductUnavailable,
+        ProductUnavailable = 2,
         SignatureInvalid,
         UserCancelled,
         PaymentDeclined,
-        DuplicateTransaction,
-        Unknown,
     }
 
     public enum InitializationFailureReason
     {
-        PurchasingUnavailable,
-        NoProductsAvailable,
-        AppNotKnown,
+        NoProductsAvailable = 1,
     }
 
     public enum PurchaseProcessingResult
@@ -72,15 +65,11 @@ namespace UnityEngine.Purchasing
 
     public class ProductDefinition
     {
-        public ProductDefinition(string id, string storeSpecificId, ProductType type)
+        public ProductDefinition(string id, ProductType type)
         {
             this.id = id;
-            this.storeSpecificId = storeSpecificId;
+            storeSpecificId = id;
             this.type = type;
-        }
-
-        public ProductDefinition(string id, ProductType type) : this(id, id, type)
-        {
         }
 
         public string id { get; private set; }
@@ -108,15 +97,10 @@ namespace UnityEngine.Purchasing
 
     public class Product
     {
-        /// <summary>
-        /// Unity IAP makes products itself; here a test may make one, with the receipt a store
-        /// would attach to a purchase.
-        /// </summary>
-        public Product(ProductDefinition definition, ProductMetadata metadata, string receipt = null)
+        internal Product(ProductDefinition definition, ProductMetadata metadata)
         {
             this.definition = definition;
             this.metadata = metadata;
-            this.receipt = receipt;
         }
 
         public ProductDefinition definition { get; private set; }

@@ -22,24 +22,12 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        [SerializeField]
-        private Sprite m_Sprite;
-
         [System.NonSerialized]
         private Sprite m_OverrideSprite;
 
-        public Sprite sprite
-        {
-            get { return m_Sprite; }
-            set { m_Sprite = value; }
-        }
-
-        /// <summary>
-        /// The sprite shown: the override when one is set, else sprite.
-        /// </summary>
         public Sprite overrideSprite
         {
-            get { return m_OverrideSprite != null ? m_OverrideSprite : sprite; }
+            get { return m_OverrideSprite; }
             set { m_OverrideSprite = value; }
         }
     }

@@ -31,7 +31,7 @@ namespace UnityEngine.UI
 
         /// <summary>
         /// A new value fires onValueChanged; turning on inside a group turns the group's other
-        /// toggles off, and the last toggle on in a group that does not allow switching off stays on.
+        /// toggles off, and the last toggle on in a group stays on.
         /// </summary>
         public bool isOn
         {
@@ -85,7 +85,7 @@ namespace UnityEngine.UI
             m_IsOn = value;
             if (m_Group != null && m_Group.isActiveAndEnabled && IsActive())
             {
-                if (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff))
+                if (m_IsOn || !m_Group.AnyTogglesOn())
                 {
                     m_IsOn = true;
                     m_Group.NotifyToggleOn(this, sendCallback);
@@ -100,17 +100,8 @@ namespace UnityEngine.UI
 
     public class ToggleGroup : UIBehaviour
     {
-        [SerializeField]
-        private bool m_AllowSwitchOff;
-
         [NonSerialized]
         protected List<Toggle> m_Toggles = new List<Toggle>();
-
-        public bool allowSwitchOff
-        {
-            get { return m_AllowSwitchOff; }
-            set { m_AllowSwitchOff = value; }
-        }
 
         /// <summary>
         /// Turns every other toggle of the group off.
