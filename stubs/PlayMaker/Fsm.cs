@@ -6,34 +6,20 @@ namespace HutongGames.PlayMaker
 {
     public class Fsm
     {
-        public Fsm(GameObject gameObject, MonoBehaviour owner = null)
+        public Fsm(GameObject gameObject)
         {
             GameObject = gameObject;
-            Owner = owner;
         }
 
         public GameObject GameObject { get; private set; }
 
-        public MonoBehaviour Owner { get; private set; }
-
-        public GameObject GetOwnerDefaultTarget(FsmOwnerDefault ownerDefault)
-        {
-            if (ownerDefault == null || ownerDefault.OwnerOption == OwnerDefaultOption.UseOwner)
-            {
-                return GameObject;
-            }
-            return ownerDefault.GameObject == null ? null : ownerDefault.GameObject.Value;
-        }
+        // The owner's object: nothing here picks another GameObject.
+        public GameObject GetOwnerDefaultTarget(FsmOwnerDefault ownerDefault) => GameObject;
     }
 
     public abstract class FsmStateAction
     {
         public Fsm Fsm { get; set; }
-
-        public GameObject Owner
-        {
-            get { return Fsm == null ? null : Fsm.GameObject; }
-        }
 
         public bool Finished { get; set; }
 
@@ -55,17 +41,8 @@ namespace HutongGames.PlayMaker
         }
     }
 
-    public enum OwnerDefaultOption
-    {
-        UseOwner,
-        SpecifyGameObject,
-    }
-
     public class FsmOwnerDefault
     {
-        public OwnerDefaultOption OwnerOption { get; set; }
-
-        public FsmGameObject GameObject { get; set; }
     }
 
     public class FsmFloat
@@ -93,7 +70,6 @@ namespace HutongGames.PlayMaker
     public class FsmColor
     {
         public Color Value { get; set; }
-        public bool IsNone { get; set; }
 
         public static implicit operator FsmColor(Color value)
         {
@@ -104,7 +80,6 @@ namespace HutongGames.PlayMaker
     public class FsmGameObject
     {
         public GameObject Value { get; set; }
-        public bool IsNone { get; set; }
 
         public static implicit operator FsmGameObject(GameObject value)
         {
@@ -123,10 +98,7 @@ namespace HutongGames.PlayMaker
     {
         public ActionCategoryAttribute(ActionCategory category)
         {
-            Category = category.ToString();
         }
-
-        public string Category { get; private set; }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
@@ -139,10 +111,7 @@ namespace HutongGames.PlayMaker
     {
         public CheckForComponentAttribute(Type type)
         {
-            Type0 = type;
         }
-
-        public Type Type0 { get; private set; }
     }
 
     [AttributeUsage(AttributeTargets.All)]
@@ -150,9 +119,6 @@ namespace HutongGames.PlayMaker
     {
         public TooltipAttribute(string text)
         {
-            Text = text;
         }
-
-        public string Text { get; private set; }
     }
 }

@@ -15,7 +15,7 @@ public class PlayMakerFSM : MonoBehaviour
         {
             if (fsm == null)
             {
-                fsm = new Fsm(gameObject, this);
+                fsm = new Fsm(gameObject);
             }
             return fsm;
         }

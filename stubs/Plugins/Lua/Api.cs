@@ -165,7 +165,6 @@ namespace lua
         [DllImport(Lib)] internal static extern void lua_createtable(IntPtr L, int narr, int nrec);
         [DllImport(Lib)] internal static extern IntPtr lua_newuserdatauv(IntPtr L, UIntPtr size, int nuv);
         [DllImport(Lib)] internal static extern int lua_rawgeti(IntPtr L, int idx, long n);
-        [DllImport(Lib)] internal static extern int lua_getglobal(IntPtr L, string name);
         [DllImport(Lib)] internal static extern int lua_pcallk(IntPtr L, int nargs, int nres, int msgh, IntPtr ctx, IntPtr k);
         [DllImport(Lib)] internal static extern void lua_callk(IntPtr L, int nargs, int nres, IntPtr ctx, IntPtr k);
         [DllImport(Lib)] internal static extern int luaL_ref(IntPtr L, int t);

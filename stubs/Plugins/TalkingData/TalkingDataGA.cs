@@ -25,11 +25,6 @@ public static class TalkingDataGA
 public enum AccountType
 {
     ANONYMOUS = 0,
-    REGISTERED = 1,
-    SINA_WEIBO = 2,
-    QQ = 3,
-    QQ_WEIBO = 4,
-    ND91 = 5,
 }
 
 public class TDGAAccount
