@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -13,8 +12,8 @@ using UnityEngine.Audio;
 namespace UnityEngine
 {
     // Paths are case-insensitive, without extension. .txt .json .bytes .xml .csv: TextAsset; .png: Texture2D and
-    // Sprite; .wav: AudioClip; .mixer: AudioMixer; .prefab: GameObject template; .asset: ScriptableObject. Loaded
-    // assets are kept per file, so loading twice gives the same object.
+    // Sprite; .wav: AudioClip; .mixer: AudioMixer; .prefab: GameObject template. Loaded assets are kept per file,
+    // so loading twice gives the same object.
     public sealed class Resources
     {
         static readonly Dictionary<string, Object[]> cache = new Dictionary<string, Object[]>();
@@ -40,9 +39,7 @@ namespace UnityEngine
             return null;
         }
 
-        public static ResourceRequest LoadAsync(string path) => LoadAsync<Object>(path);
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest { m_Asset = Load(path, typeof(T)) };
-        public static Object[] LoadAll(string path) => LoadAll<Object>(path);
+        public static ResourceRequest LoadAsync(string path) => new ResourceRequest { m_Asset = Load(path) };
 
         // The T assets of the file at path, or of every file directly in the folder at path.
         public static T[] LoadAll<T>(string path) where T : Object
@@ -104,9 +101,6 @@ namespace UnityEngine
                     case ".prefab":
                         assets = new Object[] { LoadPrefab(file) };
                         break;
-                    case ".asset":
-                        assets = new Object[] { LoadAsset(file) };
-                        break;
                     default:
                         assets = new Object[0];
                         break;
@@ -159,8 +153,7 @@ namespace UnityEngine
             return mixer;
         }
 
-        // ---- JSON descriptions: .prefab {name, tag, layer, active, components: [{type, fields}], children: [...]},
-        // .asset {type, fields} ----
+        // ---- .prefab: JSON {name, tag, components: [{type, fields}], children: [...]} ----
 
         static JsonElement ReadJson(string file)
         {
@@ -169,16 +162,6 @@ namespace UnityEngine
             {
                 return doc.RootElement.Clone();
             }
-        }
-
-        static ScriptableObject LoadAsset(string file)
-        {
-            JsonElement e = ReadJson(file);
-            ScriptableObject so = (ScriptableObject)Activator.CreateInstance(FindType(e.GetProperty("type").GetString()), true);
-            SetFields(so, e, null);
-            Engine.CallOn(so, "Awake");
-            Engine.CallOn(so, "OnEnable");
-            return so;
         }
 
         static void SetFields(object target, JsonElement e, GameObject root)
@@ -205,8 +188,6 @@ namespace UnityEngine
         {
             GameObject go = new GameObject(e.TryGetProperty("name", out JsonElement v) ? v.GetString() : defaultName, false);
             go.tag = e.TryGetProperty("tag", out v) ? v.GetString() : go.tag;
-            go.layer = !e.TryGetProperty("layer", out v) ? 0 : v.ValueKind == JsonValueKind.String ? LayerMask.NameToLayer(v.GetString()) : v.GetInt32();
-            go.m_Active = !e.TryGetProperty("active", out v) || v.GetBoolean();
             go.transform.SetParentRaw(parent);
             foreach (JsonElement c in e.TryGetProperty("components", out v) ? v.EnumerateArray() : default)
             {
@@ -248,75 +229,36 @@ namespace UnityEngine
             for (Type t = target.GetType(); t != null; t = t.BaseType)
             {
                 FieldInfo f = t.GetField(name, flags);
-                PropertyInfo p = t.GetProperty(name, flags);
                 if (f != null)
                 {
                     f.SetValue(target, FromJson(value, f.FieldType, root));
                     return;
                 }
-                if (p != null && p.CanWrite)
-                {
-                    p.SetValue(target, FromJson(value, p.PropertyType, root));
-                    return;
-                }
             }
-            Debug.LogWarning("No field or property " + name + " on " + target.GetType().FullName);
+            Debug.LogWarning("No field " + name + " on " + target.GetType().FullName);
         }
 
-        // An engine object is the path of an object in the same prefab ("" = the root), or {"resource": path}.
+        // An engine object is the path of an object in the same prefab ("" = the root); else a list or array.
         static object FromJson(JsonElement v, Type t, GameObject root)
         {
-            if (v.ValueKind == JsonValueKind.Null)
-            {
-                return t.IsValueType ? Activator.CreateInstance(t) : null;
-            }
             if (typeof(Object).IsAssignableFrom(t))
             {
-                if (v.ValueKind == JsonValueKind.Object)
-                {
-                    return Load(v.GetProperty("resource").GetString(), t);
-                }
                 Transform tr = v.GetString() == "" ? root.transform : root.transform.Find(v.GetString());
                 return tr == null ? null : t == typeof(GameObject) ? tr.gameObject : t.IsInstanceOfType(tr) ? tr : (object)tr.GetComponent(t);
             }
-            if (t == typeof(string))
+            Type et = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
+            IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(et));
+            foreach (JsonElement x in v.EnumerateArray())
             {
-                return v.ValueKind == JsonValueKind.String ? v.GetString() : v.GetRawText();
+                list.Add(FromJson(x, et, root));
             }
-            if (t == typeof(bool))
+            if (!t.IsArray)
             {
-                return v.GetBoolean();
+                return list;
             }
-            if (t.IsEnum)
-            {
-                return v.ValueKind == JsonValueKind.String ? Enum.Parse(t, v.GetString(), true) : Enum.ToObject(t, v.GetInt64());
-            }
-            if (t.IsPrimitive)
-            {
-                return Convert.ChangeType(v.TryGetInt64(out long l) ? l : v.GetDouble(), t, CultureInfo.InvariantCulture);
-            }
-            if (t.IsArray || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)))
-            {
-                Type et = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
-                IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(et));
-                foreach (JsonElement x in v.EnumerateArray())
-                {
-                    list.Add(FromJson(x, et, root));
-                }
-                if (!t.IsArray)
-                {
-                    return list;
-                }
-                Array a = Array.CreateInstance(et, list.Count);
-                list.CopyTo(a, 0);
-                return a;
-            }
-            object o = Activator.CreateInstance(t, true);
-            foreach (JsonProperty p in v.EnumerateObject())
-            {
-                SetMember(o, p.Name, p.Value, root);
-            }
-            return o;
+            Array a = Array.CreateInstance(et, list.Count);
+            list.CopyTo(a, 0);
+            return a;
         }
     }
 }
