@@ -115,14 +115,9 @@ namespace GameServer
         /// <summary>The root address, e.g. http://127.0.0.1:18080/</summary>
         public string Address { get; private set; }
 
-        public void Stop()
-        {
-            listener.Close();
-        }
-
         public void Dispose()
         {
-            Stop();
+            listener.Close();
         }
     }
 }

@@ -13,10 +13,7 @@ namespace lua
             GameObject go = new GameObject("LuaStateBehaviour");
             DontDestroyOnLoad(go);
             LuaStateBehaviour b = go.AddComponent<LuaStateBehaviour>();
-            if (b.luaVm == null)
-            {
-                b.luaVm = new Lua();
-            }
+            b.luaVm = new Lua();
             return b;
         }
 
