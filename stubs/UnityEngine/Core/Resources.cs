@@ -153,7 +153,7 @@ namespace UnityEngine
             return mixer;
         }
 
-        // ---- .prefab: JSON {name, tag, components: [{type, fields}], children: [...]} ----
+        // ---- .prefab: JSON {name, tag, layer (a layer name), components: [{type, fields}], children: [...]} ----
 
         static JsonElement ReadJson(string file)
         {
@@ -188,6 +188,7 @@ namespace UnityEngine
         {
             GameObject go = new GameObject(e.TryGetProperty("name", out JsonElement v) ? v.GetString() : defaultName, false);
             go.tag = e.TryGetProperty("tag", out v) ? v.GetString() : go.tag;
+            go.layer = e.TryGetProperty("layer", out v) ? LayerMask.NameToLayer(v.GetString()) : 0;
             go.transform.SetParentRaw(parent);
             foreach (JsonElement c in e.TryGetProperty("components", out v) ? v.EnumerateArray() : default)
             {
@@ -238,13 +239,18 @@ namespace UnityEngine
             Debug.LogWarning("No field " + name + " on " + target.GetType().FullName);
         }
 
-        // An engine object is the path of an object in the same prefab ("" = the root); else a list or array.
+        // An engine object is the path of an object in the same prefab ("" = the root); else a plain value, a list or an array.
         static object FromJson(JsonElement v, Type t, GameObject root)
         {
             if (typeof(Object).IsAssignableFrom(t))
             {
                 Transform tr = v.GetString() == "" ? root.transform : root.transform.Find(v.GetString());
                 return tr == null ? null : t == typeof(GameObject) ? tr.gameObject : t.IsInstanceOfType(tr) ? tr : (object)tr.GetComponent(t);
+            }
+            if (v.ValueKind != JsonValueKind.Array)
+            {
+                // A plain value: string, bool, number or enum (by name).
+                return t == typeof(string) ? v.GetString() : t.IsEnum ? Enum.Parse(t, v.GetString()) : JsonSerializer.Deserialize(v.GetRawText(), t);
             }
             Type et = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
             IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(et));
