@@ -48,8 +48,9 @@ class Program
             EngineHost.Step();
             Thread.Sleep(10);
         }
-        Console.WriteLine("DownloadDlc done: index " + (dlc.isReadyForDownloading ? "ready" : "not ready")
-            + ", mandatory packs " + (dlc.hasRequiredBundles ? "missing" : "in place"));
+        Console.WriteLine("DownloadDlc done: " + dlc.GetAllPacks(DlcIndex.Demand.Mandatory).Length + " mandatory and "
+            + dlc.GetAllPacks(DlcIndex.Demand.OnDemand).Length + " on-demand packs listed, mandatory ones "
+            + (dlc.hasRequiredBundles ? "missing" : "stored"));
     }
 
     static bool Received(string name)
