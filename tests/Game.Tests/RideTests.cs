@@ -85,7 +85,9 @@ public class RideTests
         HorizontalMove_Lua(1);
         Near(new Vector3(1, 1, 10), Pos);
         InRange(TotalDistance_Lua(), 9, 10);
-        Jump_Lua(1);
+        Jump_Lua(5);
+        Step(15);
+        InRange(a.GetComponent<Rigidbody>().velocity.y, 1.6, 1.8);
         Scene.StepUntil(() => !CheckJumping_Lua());
         True(Time.time > 3 && Pos.y < 1.1f);
         Pause_Lua();
@@ -97,7 +99,9 @@ public class RideTests
         Step();
         True(!a.goMoto.activeSelf && GameObject.FindGameObjectWithTag("Boom"));
         z = Pos.z;
-        Step(46);
+        Step(44);
+        DoesNotContain("AE_DieOver", ev);
+        Step();
         ReSpawnReady_Lua();
         Near(new Vector3(1, 3, z - 16), Pos);
         ReSpawn_Lua();
@@ -130,8 +134,28 @@ public class RideTests
         }
         Hit("Tuto", "Tuto_3");
         Hit("Win");
-        Step(46);
+        Step(44);
+        DoesNotContain("AE_Win", ev);
+        Step();
         Equal(" AE_GainCoin AE_SpeedUp AE_TrackEndLoop AE_Tuto3 AE_Win", ev);
+    }
+
+    [Fact]
+    public void RiderFalls()
+    {
+        var a = Rider();
+        MoveStart_Lua();
+        Jump_Lua(0.1f);
+        Step(15);
+        InRange(a.GetComponent<Rigidbody>().velocity.y, 0.95, 1.1);
+        a.transform.rotation = Quaternion.Euler(180, 0, 0);
+        Step();
+        ReSpawnReady_Lua();
+        ReSpawn_Lua();
+        a.moveBaseSpeed = 0.5f;
+        Hit("TrackEnd");
+        Step();
+        Equal(" AE_Jump AE_Die AE_Die", ev);
     }
 
     [Fact]
@@ -193,10 +217,14 @@ public class RideTests
     public void BlockFaceMaterials()
     {
         Scene.Clear();
-        var m = new Material((Shader)null);
+        var (o, w, m) = (Console.Error, new System.IO.StringWriter(), new Material((Shader)null));
+        Console.SetError(w);
+        var e = Make<BuildingBlockRendering>(x => Go("FaceY", x.gameObject, typeof(MeshRenderer)).GetComponent<Renderer>().sharedMaterial = m);
         var b = Make<BuildingBlockRendering>(x => Array.ForEach(new[] { "FaceX", "FaceY", "FaceZ" }, n => Go(n, x.gameObject, typeof(MeshRenderer)).GetComponent<Renderer>().sharedMaterial = m));
         b.transform.localScale = new Vector3(2, 3, 4);
         Step();
+        Console.SetError(o);
+        True(w.ToString() == "" && e.GetComponentInChildren<Renderer>().sharedMaterial == m);
         var ms = b.GetComponentsInChildren<Renderer>().Select(r => r.sharedMaterial).Append(m);
         Equal(4, ms.Distinct().Count());
         Equal(new Vector4(2, 3, 4, 0), ms.First().GetVector("_Scale"));
