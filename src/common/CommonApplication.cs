@@ -40,7 +40,7 @@ namespace common
             {
                 return Create().StartCoroutine(routine);
             }
-            return Create().StartCoroutine(Owned(routine, owner as UnityEngine.Object));
+            return Create().StartCoroutine(Owned(routine, owner));
         }
 
         public static Coroutine StartUnbreakableCoroutine(IEnumerator routine)
@@ -63,9 +63,10 @@ namespace common
             action();
         }
 
-        static IEnumerator Owned(IEnumerator routine, UnityEngine.Object owner)
+        static IEnumerator Owned(IEnumerator routine, object owner)
         {
-            while (owner != null && routine.MoveNext())
+            // Only an engine object can be destroyed; any other owner keeps the coroutine going.
+            while (!(owner is UnityEngine.Object o && o == null) && routine.MoveNext())
             {
                 yield return routine.Current;
             }

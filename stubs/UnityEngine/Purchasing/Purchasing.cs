@@ -218,7 +218,7 @@ namespace UnityEngine.Purchasing
     {
         /// <summary>
         /// Answers at once: the listener gets a controller holding the builder's products, all
-        /// available, with the metadata Unity IAP's editor fake store gives; no products means
+        /// available, with plain metadata (the id as title, no price); no products means
         /// NoProductsAvailable.
         /// </summary>
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
@@ -229,7 +229,7 @@ namespace UnityEngine.Purchasing
                 return;
             }
             Product[] products = builder.products.Select(d => new Product(d,
-                new ProductMetadata("$0.01", "Fake title for " + d.id, "Fake description", "USD", 0.01m))
+                new ProductMetadata("", d.id, "", "", 0m))
             {
                 availableToPurchase = true,
             }).ToArray();
