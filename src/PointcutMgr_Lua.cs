@@ -22,8 +22,8 @@ class PointcutMgr_Lua
                 {
                     string key = lua.Api.lua_tostring(Init.luaVm, -2);
                     var value = Init.luaVm.ValueAt(-1);
-                    // Each key names one of the pointcut's limitations; values are cast to int
-                    // first, so fractions are dropped.
+                    // Each key names one of the pointcut's limitations; each value must be a whole
+                    // number: a fraction arrives as a double and the (int) unboxing throws.
                     currentValues[key].currentValue = (float)(int)value;
                     lua.Api.lua_pop(Init.luaVm, 1);
                 }
