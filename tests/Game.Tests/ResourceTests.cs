@@ -14,7 +14,9 @@ namespace Game.Tests
 {
     public class ResourceTests
     {
-        static string[] Cached => ((IDictionary)typeof(ResCacheMgr).GetField("resObjs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ResCacheMgr.instance)).Keys.Cast<string>().ToArray();
+        static IDictionary Objs => (IDictionary)typeof(ResCacheMgr).GetField("resObjs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ResCacheMgr.instance);
+        static string[] Cached => Objs.Keys.Cast<string>().ToArray();
+        static object Entry(string path) => ((ResCacheMgr.ResObj)Objs[path]).objs[0];
 
         static ResCacheMgr Boot()
         {
@@ -69,12 +71,18 @@ namespace Game.Tests
             Preloader.Create();
             Preloader.Create();
             Assert.Single(GameObject.FindGameObjectsWithTag("Untagged"), g => g.GetComponent<Preloader>());
+            var before = Cached;
+            var op = rc.CacheLevelAsync("Game");
+            Assert.True(Scene.StepUntil(() => op.isDone) && op.progress == 1);
+            var game = Cached.Except(before).ToArray();
+            Assert.Equal(new[] { "ui/p_instantloading", "utils/p_modelinspector", "sound/s_loop", "sound/s_random_a", "sound/s_random_b", "sound/s_screen_shift" }, game);
+            Assert.All(game, p => Assert.Same(Entry(p), rc.Load(p)));
             var go = new GameObject("p");
             go.SetActive(false);
             go.AddComponent<Preloader>().levelsRes = new() { new() { levelName = "L", objPaths = new() { "bin/x.bytes", "tests/icon.png", "sound/sdd.json" } } };
             go.SetActive(true);
-            var before = Cached;
-            var op = rc.CacheLevelAsync("L");
+            before = Cached;
+            op = rc.CacheLevelAsync("L");
             var seen = new List<float>();
             Scene.StepUntil(() => { seen.Add(op.progress); return op.isDone; });
             Assert.Equal(new[] { 0, 1 / 3f, 2 / 3f, 1 }, seen.Distinct());

@@ -17,6 +17,7 @@ namespace UnityEngine
     public sealed class Resources
     {
         static readonly Dictionary<string, Object[]> cache = new Dictionary<string, Object[]>();
+        static readonly JsonSerializerOptions fieldOptions = new JsonSerializerOptions { IncludeFields = true };
 
         public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
@@ -249,8 +250,8 @@ namespace UnityEngine
             }
             if (v.ValueKind != JsonValueKind.Array)
             {
-                // A plain value: string, bool, number or enum (by name).
-                return t == typeof(string) ? v.GetString() : t.IsEnum ? Enum.Parse(t, v.GetString()) : JsonSerializer.Deserialize(v.GetRawText(), t);
+                // A plain value: string, bool, number, enum (by name) or an object of the type's public fields.
+                return t == typeof(string) ? v.GetString() : t.IsEnum ? Enum.Parse(t, v.GetString()) : JsonSerializer.Deserialize(v.GetRawText(), t, fieldOptions);
             }
             Type et = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
             IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(et));
