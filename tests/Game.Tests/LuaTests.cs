@@ -56,7 +56,9 @@ namespace Game.Tests
         public void AgentExportsDriveTheRider()
         {
             Scene.Boot();
-            var rider = new GameObject("Rider");
+            var ground = new GameObject("Ground", typeof(BoxCollider));
+            (ground.transform.position, ground.transform.localScale) = (Vector3.down, new Vector3(60, 1, 999));
+            var rider = new GameObject("Rider", typeof(BoxCollider));
             rider.SetActive(false);
             rider.AddComponent<Rigidbody>();
             rider.AddComponent<Animator>();
@@ -75,9 +77,9 @@ namespace Game.Tests
             var m = Module("Rider");
             Assert.Equal("false true true", m.InvokeStatic1("Go"));
             EngineHost.Step(31);
-            Assert.Equal("1.0 0.0 10 10", m.InvokeStatic1("Where"));
+            Assert.Equal("1.0 0 10 10", m.InvokeStatic1("Where"));
             Assert.Equal("false true", m.InvokeStatic1("Pause"));
-            Assert.Equal("false true 1.0 3.0 10 10", m.InvokeStatic1("Revive"));
+            Assert.Equal("false true 1.0 3 10 10", m.InvokeStatic1("Revive"));
         }
 
         [Fact]

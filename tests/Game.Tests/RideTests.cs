@@ -38,7 +38,7 @@ public class RideTests
     static void Hit(string tag, string name = "X", GameObject parent = null)
     {
         var c = Go(name, parent, typeof(BoxCollider));
-        c.tag = tag;
+        (c.tag, c.transform.position, c.GetComponent<Collider>().isTrigger) = (tag, Pos + Vector3.forward, true);
         current.SendMessage("OnTriggerEnter", c.GetComponent<Collider>());
     }
 
@@ -67,11 +67,11 @@ public class RideTests
         return Make<Agent>(a =>
         {
             var r = a.gameObject;
-            (a.transform.position, a.moveBaseSpeed, a.jumpBaseSpeed, a.jumpBaseCoolDown, a.horizonSpeed) = (new Vector3(-1, 1, 0), 10, 10, 1, 5);
+            (a.transform.position, a.moveBaseSpeed, a.jumpBaseSpeed, a.jumpBaseCoolDown, a.horizonSpeed) = (new Vector3(-1, 1, 0), 10, 40, 1, 5);
             (a.goMoto, a.goLight, a.fxSpeedLine, a.fxLanding) = (Go("Moto", r, typeof(Animator)), Go("Light", r), Go("Lines", r), Go("Landing", r));
             (a.bottomPoint, a.fxEatCoin, a.prefabExplosion) = (Go("Bottom", r).transform, Prefab(Go("Coin")), Prefab(Go("Boom")));
             a.bottomPoint.localPosition = Vector3.down * 0.6f;
-        }, typeof(Rigidbody), typeof(Animator));
+        }, typeof(Rigidbody), typeof(Animator), typeof(BoxCollider));
     }
 
     [Fact]
@@ -85,11 +85,17 @@ public class RideTests
         HorizontalMove_Lua(1);
         Near(new Vector3(1, 1, 10), Pos);
         InRange(TotalDistance_Lua(), 9, 10);
-        Jump_Lua(5);
-        Step(15);
-        InRange(a.GetComponent<Rigidbody>().velocity.y, 1.6, 1.8);
-        Scene.StepUntil(() => !CheckJumping_Lua());
-        True(Time.time > 3 && Pos.y < 1.1f);
+        for (int i = 0; i < 2; i++)
+        {
+            float t = Time.time;
+            Jump_Lua(5);
+            Step(15);
+            InRange(Pos.y, 2.2, 2.4);
+            Scene.StepUntil(() => !CheckJumping_Lua());
+            True(Time.time - t >= 1);
+            Step(30);
+            Near(new Vector3(1, 1, Pos.z), Pos);
+        }
         Pause_Lua();
         float z = Pos.z;
         Step(10);
@@ -105,10 +111,12 @@ public class RideTests
         ReSpawnReady_Lua();
         Near(new Vector3(1, 3, z - 16), Pos);
         ReSpawn_Lua();
+        Step(60);
         Hit("Obstacle");
-        Step(181);
+        Step(121);
+        Near(new Vector3(1, 1, Pos.z), Pos);
         Hit("Obstacle");
-        Equal(" AE_HorizontalMove AE_HorizontalMove AE_Jump AE_JumpOver AE_Die AE_DieOver AE_Die", ev);
+        Equal(" AE_HorizontalMove AE_HorizontalMove AE_Jump AE_JumpOver AE_Jump AE_JumpOver AE_Die AE_DieOver AE_Die", ev);
     }
 
     [Fact]
@@ -144,10 +152,15 @@ public class RideTests
     public void RiderFalls()
     {
         var a = Rider();
+        GameObject.FindGameObjectWithTag("Ground").transform.localScale = new Vector3(60, 1, 60);
         MoveStart_Lua();
         Jump_Lua(0.1f);
         Step(15);
-        InRange(a.GetComponent<Rigidbody>().velocity.y, 0.95, 1.1);
+        InRange(a.GetComponent<Rigidbody>().velocity.y, -0.85, -0.75);
+        Scene.StepUntil(() => ev.Contains("AE_Die"));
+        True(Pos.z > 30 && Pos.y < -1);
+        ReSpawnReady_Lua();
+        ReSpawn_Lua();
         a.transform.rotation = Quaternion.Euler(180, 0, 0);
         Step();
         ReSpawnReady_Lua();
@@ -155,7 +168,7 @@ public class RideTests
         a.moveBaseSpeed = 0.5f;
         Hit("TrackEnd");
         Step();
-        Equal(" AE_Jump AE_Die AE_Die", ev);
+        Equal(" AE_Jump AE_JumpOver AE_Die AE_Die AE_Die", ev);
     }
 
     [Fact]

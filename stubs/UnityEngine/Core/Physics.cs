@@ -1,6 +1,8 @@
-// Stand-in for Unity's engine (not Unity): layers, box colliders, ray and line casts, and a gravity-free Rigidbody.
+// Stand-in for Unity's engine (not Unity): layers, box colliders, ray and line casts, and a Rigidbody that falls under
+// gravity and is kept out of other box colliders (no rotation, friction, bounce or other shapes).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -44,6 +46,7 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
     }
 
     public class BoxCollider : Collider
@@ -52,9 +55,11 @@ namespace UnityEngine
         public Vector3 size { get; set; } = Vector3.one;
     }
 
-    // Mass 1 and no gravity: each physics step adds the forces to the velocity and moves the body by it.
+    // Mass 1: each physics step adds the forces and gravity to the velocity, moves the body by it, then pushes its box
+    // colliders out of the other solid ones, each pair along the world axis of least overlap, stopping that velocity part.
     public class Rigidbody : Component
     {
+        static readonly Vector3 gravity = new Vector3(0, -9.81f, 0);
         Vector3 force;
 
         public Vector3 velocity { get; set; }
@@ -66,10 +71,64 @@ namespace UnityEngine
         {
             if (!isKinematic)
             {
-                velocity += force * dt;
+                velocity += (force + gravity) * dt;
                 transform.position += velocity * dt;
+                foreach (BoxCollider own in Solid(GetComponentsInChildren<BoxCollider>()))
+                {
+                    foreach (GameObject go in Engine.objects.ToArray())
+                    {
+                        foreach (BoxCollider other in go.activeInHierarchy && go.GetComponentInParent<Rigidbody>() != this ? Solid(go.components.OfType<BoxCollider>()) : new BoxCollider[0])
+                        {
+                            PushOut(own, other);
+                        }
+                    }
+                }
             }
             force = Vector3.zero;
+        }
+
+        static IEnumerable<BoxCollider> Solid(IEnumerable<BoxCollider> boxes) => boxes.Where(b => b.enabled && !b.isTrigger);
+
+        void PushOut(BoxCollider own, BoxCollider other)
+        {
+            Bounds(own, out Vector3 aMin, out Vector3 aMax);
+            Bounds(other, out Vector3 bMin, out Vector3 bMax);
+            int axis = -1;
+            float depth = float.MaxValue;
+            for (int k = 0; k < 3; k++)
+            {
+                float o = Math.Min(aMax[k], bMax[k]) - Math.Max(aMin[k], bMin[k]);
+                if (o <= 0)
+                {
+                    return;
+                }
+                if (o < depth)
+                {
+                    depth = o;
+                    axis = k;
+                }
+            }
+            Vector3 push = Vector3.zero, v = velocity;
+            push[axis] = aMin[axis] + aMax[axis] < bMin[axis] + bMax[axis] ? -depth : depth;
+            v[axis] = 0;
+            transform.position += push;
+            velocity = v;
+        }
+
+        // The world axis-aligned bounds of the box's eight corners.
+        static void Bounds(BoxCollider box, out Vector3 min, out Vector3 max)
+        {
+            min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
+            max = -min;
+            for (int i = 0; i < 8; i++)
+            {
+                Vector3 p = box.transform.TransformPoint(new Vector3(box.center.x + ((i & 1) - 0.5f) * box.size.x, box.center.y + (((i >> 1) & 1) - 0.5f) * box.size.y, box.center.z + (((i >> 2) & 1) - 0.5f) * box.size.z));
+                for (int k = 0; k < 3; k++)
+                {
+                    min[k] = Math.Min(min[k], p[k]);
+                    max[k] = Math.Max(max[k], p[k]);
+                }
+            }
         }
     }
 

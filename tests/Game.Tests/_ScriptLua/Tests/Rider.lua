@@ -6,7 +6,7 @@ function M.Go()
     A.MoveStart_Lua() A.Jump_Lua(0.5) A.HorizontalMove_Lua(1)
     return s(m, A.CheckMoving_Lua(), A.CheckJumping_Lua())
 end
-function M.Where() local p = A.Position_Lua() return s(p.x, p.y, math.floor(p.z), A.TotalDistance_Lua()) end
+function M.Where() local p = A.Position_Lua() return s(p.x, math.floor(p.y + 0.5), math.floor(p.z), A.TotalDistance_Lua()) end
 function M.Pause() A.Pause_Lua() local m = A.CheckMoving_Lua() A.Resume_Lua() return s(m, A.CheckMoving_Lua()) end
 function M.Revive() A.ReSpawnReady_Lua() local m = A.CheckMoving_Lua() A.ReSpawn_Lua() return s(m, A.CheckMoving_Lua(), M.Where()) end
 function M.Obs(go)
