@@ -48,9 +48,17 @@ class Program
             EngineHost.Step();
             Thread.Sleep(10);
         }
-        Console.WriteLine("DownloadDlc done: " + dlc.GetAllPacks(DlcIndex.Demand.Mandatory).Length + " mandatory and "
-            + dlc.GetAllPacks(DlcIndex.Demand.OnDemand).Length + " on-demand packs listed, mandatory ones "
+        int mandatory = dlc.GetAllPacks(DlcIndex.Demand.Mandatory).Length, onDemand = dlc.GetAllPacks(DlcIndex.Demand.OnDemand).Length;
+        if (mandatory + onDemand == 0)
+        {
+            Console.WriteLine("DownloadDlc done: no pack index could be read (is the game server running?)");
+            return;
+        }
+        Console.WriteLine("DownloadDlc done: " + mandatory + " mandatory and " + onDemand + " on-demand packs listed, mandatory ones "
             + (dlc.hasRequiredBundles ? "missing" : "stored"));
+        // The sound table comes with the mandatory sound pack.
+        var table = ResCacheMgr.instance.Load<TextAsset>("sound/sdd", false);
+        Console.WriteLine("sound table: " + (table == null ? "missing" : SimpleJSON.JSON.ParseFromBytes(table.bytes)["events"].AsArray.Count + " sounds"));
     }
 
     static bool Received(string name)

@@ -6,7 +6,8 @@ using UnityEngine;
 /// <summary>
 /// Downloadable packs: reads the server's index, keeps the pack files under
 /// persistentDataPath/Dlc and downloads them, at most Dlc.maxDownloadThread at once. A pack is
-/// downloaded when its file is stored with the index's size.
+/// downloaded when its file is stored with the index's size. A stored pack is an asset bundle:
+/// ResCacheMgr loads the files that its index entry lists through LoadAsset / LoadAssetAsync.
 /// </summary>
 public class DlcMgr
 {
@@ -28,12 +29,22 @@ public class DlcMgr
     }
 
     /// <summary>
-    /// What ResCacheMgr.AssetRequest reads of an asset load from a pack.
+    /// What ResCacheMgr.AssetRequest reads of an asset load from a pack; done with no asset when
+    /// no stored pack lists the path.
     /// </summary>
     public class DlcAssetBundleRequest
     {
-        public UnityEngine.Object asset;
-        public bool isDone;
+        internal AssetBundleRequest request;
+
+        public UnityEngine.Object asset
+        {
+            get { return request == null ? null : request.asset; }
+        }
+
+        public bool isDone
+        {
+            get { return request == null || request.isDone; }
+        }
     }
 
     public bool isReadyForDownloading { get; private set; }
@@ -48,6 +59,7 @@ public class DlcMgr
     List<BundleInfo> bundles = new List<BundleInfo>();
     List<DlcDownloader> queued = new List<DlcDownloader>();
     List<DlcDownloader> running = new List<DlcDownloader>();
+    Dictionary<string, AssetBundle> opened = new Dictionary<string, AssetBundle>();
 
     public void Initialize()
     {
@@ -148,11 +160,55 @@ public class DlcMgr
     }
 
     /// <summary>
-    /// Packs are kept as files only and no pack asset is held in memory, so there is nothing to
-    /// drop at either level.
+    /// The asset at a resource path ("sound/sdd") from the stored pack that lists it, else null.
+    /// </summary>
+    public T LoadAsset<T>(string path) where T : UnityEngine.Object
+    {
+        var bundle = Open(path);
+        return bundle == null ? null : bundle.LoadAsset(path, typeof(T)) as T;
+    }
+
+    public DlcAssetBundleRequest LoadAssetAsync(string path)
+    {
+        var bundle = Open(path);
+        return new DlcAssetBundleRequest { request = bundle == null ? null : bundle.LoadAssetAsync(path) };
+    }
+
+    /// <summary>
+    /// Only the opened packs are held: a critical level lets go of them and a later load opens
+    /// them again; objects already loaded from them stay usable.
     /// </summary>
     public void UnloadAssets(bool critical)
     {
+        if (critical)
+        {
+            foreach (var bundle in opened.Values)
+            {
+                bundle.Unload(false);
+            }
+            opened.Clear();
+        }
+    }
+
+    AssetBundle Open(string path)
+    {
+        var info = bundles.Find(b => b.downloaded && System.Array.IndexOf(b.pack.files, path) >= 0);
+        if (info == null)
+        {
+            return null;
+        }
+
+        AssetBundle bundle;
+        if (!opened.TryGetValue(info.pack.name, out bundle))
+        {
+            // A file that does not open is tried again on the next load.
+            bundle = AssetBundle.LoadFromFile(Path.Combine(folder, info.pack.name));
+            if (bundle != null)
+            {
+                opened[info.pack.name] = bundle;
+            }
+        }
+        return bundle;
     }
 
     DlcDownloader FindDownloader(string name)

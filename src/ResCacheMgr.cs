@@ -199,6 +199,7 @@ public class ResCacheMgr : InstanceTemplate<ResCacheMgr>
 
         if (ar.isDone && ar.asset == null)
         {
+            ar = new AssetRequest(InstanceTemplate<DlcMgr>.instance.LoadAssetAsync(path));
         }
 
         return ar;
@@ -214,6 +215,7 @@ public class ResCacheMgr : InstanceTemplate<ResCacheMgr>
 
         if (asset == null)
         {
+            asset = InstanceTemplate<DlcMgr>.instance.LoadAsset<T>(path);
         }
 
         return asset;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using common;
 using UnityEngine;
 using Xunit;
 
@@ -13,29 +14,16 @@ namespace Game.Tests
 
         static bool Has(string pack) => mgr.GetBundleInfo(pack).downloaded;
 
-        static void Boot(Action before = null, bool server = true)
-        {
-            if (server)
-            {
-                Scene.StartServer();
-            }
-            InstanceTemplate<DlcMgr>.DestoryInstance();
-            Dlc.DestoryInstance();
-            var init = Scene.Boot();
-            before?.Invoke();
-            init.InitFed();
-            init.DownloadDlc();
-            Assert.True(Scene.StepUntil(() => mgr.isReadyForDownloading && !mgr.hasRequiredBundles));
-        }
+        static void Boot(Action before = null, bool server = true) => Scene.BootDlc(before, server);
 
         [Fact]
         public void BootDownloadsMandatoryPacks()
         {
             Boot();
-            Assert.Equal(38, new FileInfo(Stored("Sound_Mandatory.pack")).Length);
+            Assert.Equal(346, new FileInfo(Stored("Sound_Mandatory.pack")).Length);
             Assert.Equal(5, mgr.GetAllPacks(DlcIndex.Demand.OnDemand).Length);
             Scene.StepUntil(() => false, 30);
-            Assert.Equal(177, Dlc.instance.totalBytesRemaining);
+            Assert.Equal(1113, Dlc.instance.totalBytesRemaining);
             Assert.False(Dlc.instance.allowDownload);
         }
 
@@ -45,10 +33,10 @@ namespace Game.Tests
             Boot(() =>
             {
                 File.WriteAllBytes(Stored("Sound_Mandatory.pack"), new byte[3]);
-                File.WriteAllBytes(Stored("Icons_OnDemand.pack"), new byte[37]);
+                File.WriteAllBytes(Stored("Icons_OnDemand.pack"), new byte[358]);
             });
             Assert.True(Scene.StepUntil(() => !Dlc.instance.hasAnyUpdate));
-            Assert.Equal(new byte[37], File.ReadAllBytes(Stored("Icons_OnDemand.pack")));
+            Assert.Equal(new byte[358], File.ReadAllBytes(Stored("Icons_OnDemand.pack")));
             Assert.True(Dlc.instance.allowDownload);
         }
 
@@ -86,10 +74,10 @@ namespace Game.Tests
             Assert.True(Scene.StepUntil(() => Has("Icons_OnDemand.pack")));
             Assert.False(dlc.CheckBundleUpdate("Icons_OnDemand.pack"));
             Assert.False(dlc.CheckBundleUpdate("None.pack"));
-            Assert.Equal(177, dlc.totalBytes);
-            Assert.Equal(37, dlc.totalBytesDownloaded);
-            Assert.Equal(140, dlc.totalBytesRemaining);
-            Assert.Equal(37f / 177, dlc.progress);
+            Assert.Equal(1113, dlc.totalBytes);
+            Assert.Equal(358, dlc.totalBytesDownloaded);
+            Assert.Equal(755, dlc.totalBytesRemaining);
+            Assert.Equal(358f / 1113, dlc.progress);
             Assert.True(dlc.hasAnyDownloadings && dlc.hasAnyUpdate);
 
             Dlc.maxDownloadThread = 1;
@@ -132,8 +120,26 @@ namespace Game.Tests
                 SoundMgr.instance.Initialize();
                 shift = SoundMgr.instance.GetSoundEvent("s_screen_shift");
             });
-            Assert.NotSame(shift, SoundMgr.instance.GetSoundEvent("s_screen_shift"));
+            Assert.Null(shift);
             Assert.NotNull(SoundMgr.instance.GetSoundEvent("s_screen_shift"));
+        }
+
+        [Fact]
+        public void OnDemandPackFilesLoadAfterDownload()
+        {
+            Boot();
+            var rc = ResCacheMgr.instance;
+            Assert.Null(rc.Load("icons/shop"));
+            Dlc.instance.CheckBundleUpdate("Icons_OnDemand.pack", allow => allow());
+            Assert.True(Scene.StepUntil(() => Has("Icons_OnDemand.pack")));
+            var shop = rc.Load<Texture2D>("Icons/Shop");
+            Assert.Equal("shop", shop.name);
+            Assert.Same(shop, rc.LoadFromDiskAsync("icons/shop").asset);
+            Assert.Null(rc.Load("extra/bonus") ?? rc.LoadFromDiskAsync("no/such").asset);
+            MemoryMgr.instance.onLowMemory(MemoryMgr.LowLevel.Low, 0, 0, 0);
+            Assert.Same(shop, rc.Load("icons/shop"));
+            MemoryMgr.instance.onLowMemory(MemoryMgr.LowLevel.Critical, 0, 0, 0);
+            Assert.NotSame(shop, rc.Load("icons/shop"));
         }
     }
 }

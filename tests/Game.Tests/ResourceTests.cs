@@ -55,13 +55,13 @@ namespace Game.Tests
         {
             var rc = Boot();
             var before = Cached;
-            Assert.Same(rc.LoadFromDisk("sound/sdd"), rc.Load("Sound/SDD"));
+            Assert.Same(rc.LoadFromDisk("tests/list"), rc.Load("Tests/List"));
             Assert.Null(rc.Load(""));
             Assert.Empty(rc.LoadAll("No/Such"));
             Assert.Null(rc.LoadIfExists("No/Such"));
             rc.LoadAll("Tests/Icon");
-            Assert.Equal(new[] { "sound/sdd", "tests/icon" }, Cached.Except(before));
-            Assert.IsType<TextAsset>(rc.LoadFromDiskAsync("Sound/sdd").asset);
+            Assert.Equal(new[] { "tests/list", "tests/icon" }, Cached.Except(before));
+            Assert.IsType<TextAsset>(rc.LoadFromDiskAsync("Tests/list").asset);
         }
 
         [Fact]
@@ -79,14 +79,14 @@ namespace Game.Tests
             Assert.All(game, p => Assert.Same(Entry(p), rc.Load(p)));
             var go = new GameObject("p");
             go.SetActive(false);
-            go.AddComponent<Preloader>().levelsRes = new() { new() { levelName = "L", objPaths = new() { "bin/x.bytes", "tests/icon.png", "sound/sdd.json" } } };
+            go.AddComponent<Preloader>().levelsRes = new() { new() { levelName = "L", objPaths = new() { "bin/x.bytes", "tests/icon.png", "tests/list.json" } } };
             go.SetActive(true);
             before = Cached;
             op = rc.CacheLevelAsync("L");
             var seen = new List<float>();
             Scene.StepUntil(() => { seen.Add(op.progress); return op.isDone; });
             Assert.Equal(new[] { 0, 1 / 3f, 2 / 3f, 1 }, seen.Distinct());
-            Assert.Equal(new[] { "tests/icon", "sound/sdd" }, Cached.Except(before));
+            Assert.Equal(new[] { "tests/icon", "tests/list" }, Cached.Except(before));
             Assert.IsType<Sprite>(rc.LoadAll<Sprite>("tests/icon").Single());
             op = rc.CacheLevelAsync("None");
             EngineHost.Step();
@@ -97,18 +97,18 @@ namespace Game.Tests
         public void LowMemoryAndDlcUpdatesDropCache()
         {
             var rc = Boot();
-            rc.Load("sound/sdd");
+            rc.Load("tests/list");
             EngineHost.RaiseLowMemory();
             Assert.Empty(Cached);
             foreach (var level in new[] { MemoryMgr.LowLevel.Middle, MemoryMgr.LowLevel.Critical })
             {
-                rc.Load("sound/sdd");
+                rc.Load("tests/list");
                 MemoryMgr.instance.onLowMemory(level, 0, 0, 0);
                 Assert.Empty(Cached);
             }
-            rc.Load("sound/sdd");
+            rc.Load("tests/list");
             rc.Load("tests/icon");
-            rc.DlcFileUpdated("pack", new[] { "sound/sdd" });
+            rc.DlcFileUpdated("pack", new[] { "tests/list" });
             Assert.Equal(new[] { "tests/icon" }, Cached);
         }
 

@@ -34,6 +34,26 @@ namespace Game.Tests
             return init;
         }
 
+        /// <summary>
+        /// The boot scene up to its DLC step: the index is read and the mandatory packs are stored.
+        /// </summary>
+        public static void BootDlc(Action before = null, bool server = true)
+        {
+            if (server)
+            {
+                StartServer();
+            }
+            InstanceTemplate<DlcMgr>.DestoryInstance();
+            Dlc.DestoryInstance();
+            ResCacheMgr.DestoryInstance();
+            var init = Boot();
+            before?.Invoke();
+            init.InitFed();
+            init.DownloadDlc();
+            var mgr = InstanceTemplate<DlcMgr>.instance;
+            Xunit.Assert.True(StepUntil(() => mgr.isReadyForDownloading && !mgr.hasRequiredBundles));
+        }
+
         public static void StartServer()
         {
             if (server == null)

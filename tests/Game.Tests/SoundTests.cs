@@ -12,9 +12,13 @@ public class SoundTests
     const string S = "s_screen_shift";
     static AudioProbe[] probes;
 
-    static AudioField Field(int ui = 2)
+    static AudioField Field(int ui = 2, bool boot = true)
     {
-        Scene.Clear();
+        if (boot)
+        {
+            SoundMgr.DestoryInstance();
+            Scene.BootDlc();
+        }
         var go = new GameObject("field");
         go.SetActive(false);
         var f = go.AddComponent<AudioFieldJunction>().GetComponent<AudioField>();
@@ -39,8 +43,8 @@ public class SoundTests
     [Fact]
     public void SoundMgrVolumesTableAndMute()
     {
-        Scene.Clear();
         InstanceTemplate<SoundMgr>.DestoryInstance();
+        Scene.BootDlc();
         PlayerPrefs.SetFloat("Vol1", 0.5f);
         var m = SoundMgr.instance;
         m.Initialize();
@@ -69,10 +73,12 @@ public class SoundTests
 
         float seen = -1, at = 0;
         IEnumerator Inner() { seen = m.GetVolume(M.SFX); at = Time.time; yield return null; }
-        Field().StartCoroutine(m.MuteAWhile(M.SFX, Inner()));
+        var f = Field(2, false);
+        float t = Time.time;
+        f.StartCoroutine(m.MuteAWhile(M.SFX, Inner()));
         EngineHost.Step(40);
         Assert.Equal(0f, seen);
-        Assert.InRange(at, 0.25f, 0.3f);
+        Assert.InRange(at - t, 0.25f, 0.3f);
         Assert.Equal(0.5f, PlayerPrefs.GetFloat("Vol1"));
         Assert.Equal(0.5f, m.GetVolume(M.SFX));
     }

@@ -79,55 +79,46 @@ namespace UnityEngine
         {
             lock (cache)
             {
-                if (cache.TryGetValue(file, out Object[] assets))
-                {
-                    return assets;
-                }
-                switch (Path.GetExtension(file).ToLowerInvariant())
-                {
-                    case ".txt": case ".json": case ".bytes": case ".xml": case ".csv":
-                        assets = new Object[] { new TextAsset(File.ReadAllBytes(file)) };
-                        break;
-                    case ".png":
-                        byte[] b = Head(file, 24);
-                        Texture2D tex = b.Length < 24 ? new Texture2D(0, 0) : new Texture2D((b[16] << 24) | (b[17] << 16) | (b[18] << 8) | b[19], (b[20] << 24) | (b[21] << 16) | (b[22] << 8) | b[23]);
-                        assets = new Object[] { tex, Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f)) };
-                        break;
-                    case ".wav":
-                        assets = new Object[] { LoadWav(file) };
-                        break;
-                    case ".mixer":
-                        assets = new Object[] { LoadMixer(file) };
-                        break;
-                    case ".prefab":
-                        assets = new Object[] { LoadPrefab(file) };
-                        break;
-                    default:
-                        assets = new Object[0];
-                        break;
-                }
-                foreach (Object o in assets)
-                {
-                    o.name = o.name == "" ? Path.GetFileNameWithoutExtension(file) : o.name;
-                }
-                return cache[file] = assets;
+                return cache.TryGetValue(file, out Object[] assets) ? assets : cache[file] = Read(file, File.ReadAllBytes(file));
             }
         }
 
-        static byte[] Head(string file, int count)
+        // The assets of one file by its extension; AssetBundle reads its entries the same way.
+        internal static Object[] Read(string file, byte[] b)
         {
-            using (FileStream s = File.OpenRead(file))
+            Object[] assets;
+            switch (Path.GetExtension(file).ToLowerInvariant())
             {
-                byte[] b = new byte[Math.Min(count, s.Length)];
-                s.ReadExactly(b, 0, b.Length);
-                return b;
+                case ".txt": case ".json": case ".bytes": case ".xml": case ".csv":
+                    assets = new Object[] { new TextAsset(b) };
+                    break;
+                case ".png":
+                    Texture2D tex = b.Length < 24 ? new Texture2D(0, 0) : new Texture2D((b[16] << 24) | (b[17] << 16) | (b[18] << 8) | b[19], (b[20] << 24) | (b[21] << 16) | (b[22] << 8) | b[23]);
+                    assets = new Object[] { tex, Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f)) };
+                    break;
+                case ".wav":
+                    assets = new Object[] { LoadWav(b) };
+                    break;
+                case ".mixer":
+                    assets = new Object[] { LoadMixer(Encoding.UTF8.GetString(b)) };
+                    break;
+                case ".prefab":
+                    assets = new Object[] { LoadPrefab(Encoding.UTF8.GetString(b), Path.GetFileNameWithoutExtension(file)) };
+                    break;
+                default:
+                    assets = new Object[0];
+                    break;
             }
+            foreach (Object o in assets)
+            {
+                o.name = o.name == "" ? Path.GetFileNameWithoutExtension(file) : o.name;
+            }
+            return assets;
         }
 
         // The length comes from the header: the data chunk's size over channels * bytes per sample.
-        static AudioClip LoadWav(string file)
+        static AudioClip LoadWav(byte[] b)
         {
-            byte[] b = Head(file, 65536);
             int channels = 1, rate = 44100, bits = 16, data = 0;
             for (int p = 12; p + 8 <= b.Length && data == 0; p += 8 + BitConverter.ToInt32(b, p + 4) + (BitConverter.ToInt32(b, p + 4) & 1))
             {
@@ -144,10 +135,10 @@ namespace UnityEngine
         }
 
         // One group path a line ("Master/Music"); a group is named by the path's last part.
-        static AudioMixer LoadMixer(string file)
+        static AudioMixer LoadMixer(string text)
         {
             AudioMixer mixer = new AudioMixer();
-            foreach (string path in File.ReadAllLines(file).Select(l => l.Trim()).Where(l => l.Length > 0))
+            foreach (string path in text.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0))
             {
                 mixer.groups.Add(new AudioMixerGroup { path = path, name = path.Substring(path.LastIndexOf('/') + 1) });
             }
@@ -156,10 +147,10 @@ namespace UnityEngine
 
         // ---- .prefab: JSON {name, tag, layer (a layer name), components: [{type, fields}], children: [...]} ----
 
-        static JsonElement ReadJson(string file)
+        static JsonElement ReadJson(string text)
         {
             JsonDocumentOptions o = new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip };
-            using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file), o))
+            using (JsonDocument doc = JsonDocument.Parse(text, o))
             {
                 return doc.RootElement.Clone();
             }
@@ -177,10 +168,10 @@ namespace UnityEngine
         }
 
         // Fields are set once the whole tree exists, so references can point anywhere in it.
-        static GameObject LoadPrefab(string file)
+        static GameObject LoadPrefab(string text, string name)
         {
             List<KeyValuePair<Component, JsonElement>> fields = new List<KeyValuePair<Component, JsonElement>>();
-            GameObject root = Build(ReadJson(file), null, Path.GetFileNameWithoutExtension(file), fields);
+            GameObject root = Build(ReadJson(text), null, name, fields);
             fields.ForEach(kv => SetFields(kv.Key, kv.Value, root));
             return root;
         }
