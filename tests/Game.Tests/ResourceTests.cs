@@ -88,9 +88,10 @@ namespace Game.Tests
             Assert.Equal(new[] { 0, 1 / 3f, 2 / 3f, 1 }, seen.Distinct());
             Assert.Equal(new[] { "tests/icon", "tests/list" }, Cached.Except(before));
             Assert.IsType<Sprite>(rc.LoadAll<Sprite>("tests/icon").Single());
+            before = Cached;
             op = rc.CacheLevelAsync("None");
             EngineHost.Step();
-            Assert.True(op.isDone && op.progress == 1);
+            Assert.True(op.isDone && op.progress == 1 && Cached.Length == before.Length);
         }
 
         [Fact]
