@@ -161,6 +161,7 @@ public class RideTests
         True(Pos.z > 30 && Pos.y < -1);
         ReSpawnReady_Lua();
         ReSpawn_Lua();
+        Step(10);
         a.transform.rotation = Quaternion.Euler(180, 0, 0);
         Step();
         ReSpawnReady_Lua();
