@@ -18,7 +18,7 @@ namespace UnityEngine
         {
             try
             {
-                AssetBundle bundle = new AssetBundle { name = Path.GetFileNameWithoutExtension(path) };
+                AssetBundle bundle = new AssetBundle();
                 using (ZipArchive zip = ZipFile.OpenRead(path))
                 {
                     foreach (ZipArchiveEntry e in zip.Entries.Where(e => e.Name != ""))
@@ -40,11 +40,10 @@ namespace UnityEngine
             }
         }
 
-        // By the entry's name, with or without its extension; loading twice gives the same object.
+        // By the entry's name without its extension, as Resources paths go; loading twice gives the same object.
         public Object LoadAsset(string name, Type type)
         {
-            string entry = entries.Keys.FirstOrDefault(k => string.Equals(k, name, StringComparison.OrdinalIgnoreCase)
-                || string.Equals(Path.ChangeExtension(k, null), name, StringComparison.OrdinalIgnoreCase));
+            string entry = entries.Keys.FirstOrDefault(k => string.Equals(Path.ChangeExtension(k, null), name, StringComparison.OrdinalIgnoreCase));
             if (entry == null)
             {
                 return null;
