@@ -106,6 +106,7 @@ public class Agent : MonoBehaviour {
     void Awake() {
         cam = Camera.main;
         oriCameraPos = cam.transform.position;
+        targetCameraPos = oriCameraPos;
 
         rigidBody = GetComponent<Rigidbody>();
         animator = GetComponent<Animator>();
@@ -269,6 +270,7 @@ public class Agent : MonoBehaviour {
 
     void MoveStart() {
         motoState = MotoState.Move;
+        rigidBody.velocity = new Vector3(rigidBody.velocity.x, rigidBody.velocity.y, moveSpeed);
     }
 
     void HorizontalMove(int dir) {
@@ -423,10 +425,16 @@ public class Agent : MonoBehaviour {
 
     private void ReSpawn() {
         motoState = MotoState.Move;
+        rigidBody.velocity = new Vector3(rigidBody.velocity.x, rigidBody.velocity.y, moveSpeed);
     }
 
     private void ReSpawnReady() {
         goMoto.SetActive(true);
+
+        // A death on a track ends the track ride; the rider comes back in normal mode.
+        rigidBody.isKinematic = false;
+        trackGroup = null;
+        moveMode = MoveMode.MM_Normal;
 
         Vector3 pos = transform.localPosition;
         // Rider is placed 3 units up in its lane, moved along z by reviveDistance.
@@ -450,6 +458,7 @@ public class Agent : MonoBehaviour {
 
     private void Resume() {
         motoState = MotoState.Move;
+        rigidBody.velocity = new Vector3(rigidBody.velocity.x, rigidBody.velocity.y, moveSpeed);
     }
 
     // lua export

@@ -37,9 +37,9 @@ public class AudioField : MonoBehaviour {
     }
 
     private AudioConfig GetAudioConfig(string id) {
-        // getAudioConfig must be assigned before the first play; the config it returns is modified
-        // in place.
-        var cfg = getAudioConfig(id);
+        // Until getAudioConfig is assigned nothing plays; the config it returns is modified in
+        // place.
+        var cfg = getAudioConfig != null ? getAudioConfig(id) : null;
         if (cfg != null) {
             // An unknown or missing bank name falls back to defaultBankSize.
             int index = Array.FindIndex(bankNames, a => a == cfg.bankName);

@@ -205,14 +205,16 @@ public class AudioProbe : MonoBehaviour
 
             inst.Stop();
 
+            // The new caller gets its own handle; the old owner's handle now does nothing.
             AudioInstance ret = new AudioInstance(inst);
-            SetupAudioSource(inst.source, audio);
-            inst.source.Play();
+            inst.source = null;
+            SetupAudioSource(ret.source, audio);
+            ret.source.Play();
 
             // Moved to the end so it becomes the newest entry again.
-            bank.playingSources.Add(inst);
+            bank.playingSources.Add(ret);
 
-            return inst;
+            return ret;
         }
     }
 

@@ -32,7 +32,7 @@ public class Dlc : InstanceTemplate<Dlc>
 	
 	public float progress
 	{
-		get { return (float)totalBytesDownloaded / totalBytes; }
+		get { return totalBytes > 0 ? (float)totalBytesDownloaded / totalBytes : 1f; }
 	}
 	
 	private void Watch(DlcDownloader.AsyncOperation op)

@@ -36,12 +36,17 @@ public class Init : MonoBehaviour {
 
         // For TestInit
         GameObject stubGO = GameObject.FindGameObjectWithTag(tagInitStub);
-        // A stub already tagged in the scene is used as is and the static field is not set here;
-        // only a newly made stub is stored and kept across scene loads.
+        // A stub already tagged in the scene is used (and given its component if it has none); a
+        // newly made stub is tagged and kept across scene loads.
         if (stubGO == null)
         {
             stubGO = new GameObject(tagInitStub);
+            stubGO.tag = tagInitStub;
             DontDestroyOnLoad(stubGO);
+        }
+        initStub = stubGO.GetComponent<_InitStub>();
+        if (initStub == null)
+        {
             initStub = stubGO.AddComponent<_InitStub>();
         }
 

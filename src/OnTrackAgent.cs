@@ -46,14 +46,13 @@ public class OnTrackAgent : MonoBehaviour
 			// calculate logic distance
 			speed = Mathf.Min (speed + accel * Time.deltaTime, maxSpeed);
 			dist = dist + speed * Time.deltaTime;
-			// A single subtraction wraps distance back to the group start.
+			// A single subtraction wraps distance back to the group start; the group is then finished.
 			if (dist > trackGroup.length) {
 				dist -= trackGroup.length;
-			}
-			// Called every frame while on a group, not only when distance wraps.
-			if(onTrackGroupFinished != null) 
-			{
-				onTrackGroupFinished.Invoke(this);
+				if(onTrackGroupFinished != null)
+				{
+					onTrackGroupFinished.Invoke(this);
+				}
 			}
 
 			// calculate height

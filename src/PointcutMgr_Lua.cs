@@ -48,8 +48,8 @@ class PointcutMgr_Lua
             InstanceTemplate<PointcutMgr>.instance.EnterPoint(id,
                 (values) =>
                 {
-                    // This assigns only the lambda's local parameter, so the caller's values
-                    // object is not changed.
+                    // currentValues already is the pointcut's own limitations, the object passed
+                    // here, so the values set above have reached the manager.
                     values = currentValues;
                 }, () =>
                 {

@@ -382,7 +382,7 @@ public class ResCacheMgr : InstanceTemplate<ResCacheMgr>
                 string suffix = path_.Substring(path_.LastIndexOf('.'));
                 string path = path_.Substring(0, path_.LastIndexOf('.'));
 
-                path = path.ToString();
+                path = path.ToLower();
                 suffix = suffix.ToLower();
 
                 // Paths starting with "bin/" go to the byte cache, listed suffixes load as sprite
@@ -420,9 +420,9 @@ public class ResCacheMgr : InstanceTemplate<ResCacheMgr>
         {
             // 直接读取缓存
             ResObj cachedObj;
-            if (resObjs.TryGetValue(path, out cachedObj))
+            // An entry of another type is loaded again as T and replaced.
+            if (resObjs.TryGetValue(path, out cachedObj) && cachedObj.objs[0] is T)
             {
-                // The cast throws if the path was first cached under an unrelated type.
                 return (T)cachedObj.objs[0];
             }
         }
@@ -437,8 +437,7 @@ public class ResCacheMgr : InstanceTemplate<ResCacheMgr>
 
             lock (resObjs)
             {
-                // Add throws if another call filled the same key between the two locks.
-                resObjs.Add(path, a);
+                resObjs[path] = a;
             }
         }
 
@@ -450,12 +449,12 @@ public class ResCacheMgr : InstanceTemplate<ResCacheMgr>
         lock (resObjs)
         {
             ResObj cachedObj;
-            if (resObjs.TryGetValue(path, out cachedObj))
+            // A set holding other types is loaded again as T and replaced.
+            if (resObjs.TryGetValue(path, out cachedObj) && Array.TrueForAll(cachedObj.objs, o => o is T))
             {
                 T[] objs = new T[cachedObj.objs.Length];
                 for (int i = 0; i < cachedObj.objs.Length; ++i)
                 {
-                    // Entries not of type T become null in the result.
                     objs[i] = cachedObj.objs[i] as T;
                 }
 
@@ -470,7 +469,7 @@ public class ResCacheMgr : InstanceTemplate<ResCacheMgr>
             ResObj a = new ResObj(path, objsFromDisk);
             lock (resObjs)
             {
-                resObjs.Add(path, a);
+                resObjs[path] = a;
             }
         }
 

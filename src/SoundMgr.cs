@@ -209,7 +209,8 @@ public class SoundMgr : InstanceTemplate<SoundMgr>
     public AudioClip GetAudioClip(string id)
     {
         SoundEvent evt = SoundMgr.instance.GetSoundEvent(id);
-        if (evt == null)
+        // An event with an empty file field has no clip.
+        if (evt == null || evt.files == null)
         {
             return null;
         }

@@ -73,7 +73,8 @@ public class Track : MonoBehaviour
 
 		float _length = data.length * p;
 		float cells = _length / data.cell;
-		int last = Mathf.FloorToInt(cells);
+		// At the very end (p 1) the last two samples are used with f 1, so next stays in range.
+		int last = Mathf.Min(Mathf.FloorToInt(cells), data.points.Length - 2);
 		int next = last + 1;
 		float f = cells - last;
 

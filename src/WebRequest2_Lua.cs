@@ -28,11 +28,14 @@ public class WebRequest2_Lua {
         if (parameter != null) {
             var vm = Init.luaVm;
             // Walks the table on the Lua stack: nil seeds lua_next, each pass pops the value and
-            // keeps the key for the next step, and the last pop removes the table.
+            // keeps the key for the next step, and the last pop removes the table. The key is
+            // read from a copy, so a number key is not turned into a string in place.
             parameter.Push();
             Api.lua_pushnil(vm);
             while (Api.lua_next(vm, -2) != 0) {
-                var key = Api.lua_tostring(vm, -2);
+                Api.lua_pushvalue(vm, -2);
+                var key = Api.lua_tostring(vm, -1);
+                Api.lua_pop(vm, 1);
                 var value = vm.ValueAt(-1);
                 // Keys are converted to strings, so keys 1 and "1" in one table collide and Add
                 // throws.

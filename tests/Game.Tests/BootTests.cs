@@ -30,6 +30,19 @@ namespace Game.Tests
             Assert.True(Camera.main.GetComponent<PostProcessLayer>().enabled);
         }
 
+        [Fact]
+        public void InitKeepsOneStub()
+        {
+            Scene.Boot();
+            var vm = Init.luaVm;
+            new GameObject("Init").AddComponent<Init>();
+            Assert.Same(vm, Init.luaVm);
+            GameObject placed = null;
+            Scene.Boot(() => (placed = new GameObject("placed")).tag = "_InitStub");
+            Assert.NotNull(placed.GetComponent<MonoBehaviour>());
+            Assert.Equal(true, Init.luaVm.Require("Tests.Boot"));
+        }
+
         static bool PostProcessing(int shaderLevel, int width, int height)
         {
             Scene.Clear();

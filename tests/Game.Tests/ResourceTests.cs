@@ -61,6 +61,7 @@ namespace Game.Tests
             Assert.Null(rc.LoadIfExists("No/Such"));
             rc.LoadAll("Tests/Icon");
             Assert.Equal(new[] { "tests/list", "tests/icon" }, Cached.Except(before));
+            Assert.IsType<Sprite>(rc.Load<Sprite>("Tests/Icon"));
             Assert.IsType<TextAsset>(rc.LoadFromDiskAsync("Tests/list").asset);
         }
 
@@ -116,7 +117,7 @@ namespace Game.Tests
         [Fact]
         public void DlcImageLoadsByQualityAndLanguage()
         {
-            Boot();
+            Boot().Load("tests/icon");
             var ph = Sprite.Create(null, default, default);
             Func<string, string> show = name =>
             {

@@ -64,6 +64,7 @@ public class RideTests
         Scene.Boot();
         ((LuaTable)Init.luaVm.Require("Game.AgentMsgReceiver"))["OnMessage"] = (Action<string, string>)((m, a) => ev += " " + m + a);
         Floor("Ground");
+        Camera.main.transform.position = new Vector3(0, 5, -10);
         return Make<Agent>(a =>
         {
             var r = a.gameObject;
@@ -79,6 +80,7 @@ public class RideTests
     {
         var a = Rider();
         Step(30);
+        Equal(new Vector3(0, 5, -10), Camera.main.transform.position);
         MoveStart_Lua();
         HorizontalMove_Lua(1);
         Step(30);
@@ -100,6 +102,11 @@ public class RideTests
         float z = Pos.z;
         Step(10);
         Equal(z, Pos.z);
+        Time.fixedDeltaTime = 1;
+        Resume_Lua();
+        Step();
+        DoesNotContain("AE_Die", ev);
+        Time.fixedDeltaTime = 0.02f;
         Resume_Lua();
         a.transform.position = Vector3.down * 2;
         Step();
@@ -179,6 +186,8 @@ public class RideTests
         True(g.GetInterpolatedPoint(0.65f, out var p, out var f, out var n, out var r));
         Near(new Vector3(0, 1, 7), p, Vector3.back, f, Vector3.up, n, Vector3.left, r, Vector3.up, g.firstPoint, Vector3.up, g.lastPoint);
         True(g.baked && !g.GetInterpolatedPoint(1.5f, out p, out f, out n, out r));
+        True(g.GetInterpolatedPoint(0.5f, out p, out f, out n, out r));
+        Near(new Vector3(0, 1, 10), p);
     }
 
     [Fact]
@@ -190,11 +199,12 @@ public class RideTests
         var o = Make<OnTrackAgent>(x => (x.trackGroup, x.onTrackGroupFinished) = (Group(default, false), _ => calls++));
         Step(60);
         Equal(1, o.speed, 3);
-        Equal(60, calls);
+        Equal(0, calls);
         Near(new Vector3(0, 0, o.dist), o.transform.position);
         Step(900);
         Equal(5, o.speed);
         Equal(7.54, o.dist, 1);
+        Equal(6, calls);
         SetMouseButton(0, true);
         Step(30);
         InRange(o.transform.position.y, 1, 2);

@@ -20,9 +20,10 @@ namespace Game.Tests
             Directory.CreateDirectory(EngineHost.persistentDataPath);
         }
 
-        public static Init Boot()
+        public static Init Boot(Action placed = null)
         {
             Clear();
+            placed?.Invoke();
             var camera = new GameObject("Main Camera");
             camera.tag = "MainCamera";
             camera.AddComponent<Camera>();

@@ -1,5 +1,7 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -58,6 +60,8 @@ public class SoundTests
         Assert.Equal(0.25f, PlayerPrefs.GetFloat("Vol0"));
 
         Assert.Null(m.GetSoundEvent("none"));
+        ((Dictionary<string, SoundEvent>)typeof(SoundMgr).GetField("ids", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m))["s_no_file"] = new SoundEvent();
+        Assert.Null(m.GetAudioClip("s_no_file"));
         Assert.Equal(S, m.GetAudioClip(S).name);
         var clips = Enumerable.Range(0, 20).Select(i => m.GetAudioClip("s_random").name);
         Assert.Equal(new[] { "s_random_a", "s_random_b" }, clips.Distinct().Order());
@@ -113,6 +117,8 @@ public class SoundTests
         Object.Destroy(f.gameObject);
         EngineHost.Step();
         Assert.Same(none, P());
+        new GameObject("f").AddComponent<AudioField>();
+        Assert.Same(none, P());
     }
 
     [Fact]
@@ -128,6 +134,7 @@ public class SoundTests
         Assert.False(P("s_loop").isPlaying);
         Assert.Equal(5, Playing(f, true));
         Assert.Same(c.source, P().source);
+        Assert.Null(c.source);
         Assert.True(l.isPlaying);
         EngineHost.Step(20);
         Assert.Null(a.source);

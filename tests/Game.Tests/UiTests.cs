@@ -125,6 +125,8 @@ public class UiTests
         var go = new GameObject("g");
         Enter(go, new SetParent2 { parent = p, worldPositionStays = false });
         Enter(go, new SetParent2 { parent = new GameObject("q"), worldPositionStays = true });
+        Enter(go, new SetParent2 { parent = (GameObject)null, worldPositionStays = true });
+        Assert.Null(go.transform.parent);
         Assert.Equal(Vector3.right, go.transform.position);
     }
 

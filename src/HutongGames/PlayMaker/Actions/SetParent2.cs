@@ -24,8 +24,8 @@ namespace HutongGames.PlayMaker.Actions {
             var go = Fsm.GetOwnerDefaultTarget(gameObject);
             if (go != null) {
                 // With worldPositionStays true the world pose is kept; with false the local values
-                // carry over under the new parent.
-                go.transform.SetParent(parent.Value.transform, worldPositionStays.Value);
+                // carry over under the new parent. An empty parent unparents the object.
+                go.transform.SetParent(parent.Value != null ? parent.Value.transform : null, worldPositionStays.Value);
             }
 
             Finish();
