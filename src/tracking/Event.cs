@@ -8,7 +8,7 @@ namespace tracking
 	public class Event
 	{
 		public ID id;
-		public bool[] channels = new bool[2];
+		public bool[] channels = new bool[(int)Channel._END];
 		public List<string> parameters = new List<string>();
 
 		public Event()

@@ -13,7 +13,7 @@ namespace tracking
         /// Events configured per ID, plus one sender per channel slot; a slot can stay null.
         /// </summary>
         private Dictionary<ID, Event> events = new Dictionary<ID, Event>();
-        private EventsInterface[] channelInstances = new EventsInterface[2];
+        private EventsInterface[] channelInstances = new EventsInterface[(int)Channel._END];
 
         //entry
         public void Initialize()
@@ -28,7 +28,7 @@ namespace tracking
                 e.id = (ID)j["ID"].AsInt;
                 string p = j["Params"].Value;
                 e.parameters = p == string.Empty ? new List<string>() : new List<string>(p.Split(new char[] { ',' }));
-                for (int i = 0; i < 2; ++i)
+                for (int i = 0; i < (int)Channel._END; ++i)
                 {
                     string col = ((Channel)i).ToString();
                     e.channels[i] = j[col].AsBool;
@@ -37,7 +37,7 @@ namespace tracking
             }
 
 
-            for (int i = 0; i < 2; ++i)
+            for (int i = 0; i < (int)Channel._END; ++i)
             {
                 // The MTA slot is never filled.
                 if (i == (int)Channel.MTA)
@@ -64,9 +64,9 @@ namespace tracking
         /// </summary>
         public void SendEvent(string id, string jsonString)
         {
-            ID ID = (ID)Enum.Parse(typeof(ID), id);
+            ID eventId = (ID)Enum.Parse(typeof(ID), id);
             JSONClass jc = (JSONClass)JSON.Parse(jsonString); // throws
-            SendEvent(ID, jc);
+            SendEvent(eventId, jc);
         }
 
         /// <summary>
@@ -84,7 +84,7 @@ namespace tracking
 
                 Event evt = events[id];// throws
 
-                for (int i = 0; i < 2; ++i)
+                for (int i = 0; i < (int)Channel._END; ++i)
                 {
                     if (evt.channels[i])
                     {
