@@ -79,7 +79,7 @@ public class Agent : MonoBehaviour {
     /// Arc length travelled along the current track group; wraps back to zero past the group's
     /// length.
     /// </summary>
-    private float distacne = 0;
+    private float distance = 0;
 
     /// <summary>
     /// Extra z offset applied on the next respawn; a fall sets it to -16 so the rider reappears 16
@@ -194,15 +194,15 @@ public class Agent : MonoBehaviour {
                 // offset taken in Start.
                 cam.transform.position = new Vector3(Mathf.Lerp(cameraPos.x, oriCameraPos.x, Time.deltaTime * 5), Mathf.Lerp(cameraPos.y, oriCameraPos.y, Time.deltaTime * 5), cameraOffset.z + transform.position.z);
             } else {
-                distacne += moveSpeed * Time.deltaTime;
+                distance += moveSpeed * Time.deltaTime;
                 // Wraps so a looping track can be ridden again; this subtracts one length at most
                 // per step.
-                if (distacne > trackGroup.length) {
-                    distacne -= trackGroup.length;
+                if (distance > trackGroup.length) {
+                    distance -= trackGroup.length;
                 }
 
                 Vector3 position, dir, normal, right;
-                trackGroup.GetInterpolatedPointByDist(distacne, out position, out dir, out normal, out right);
+                trackGroup.GetInterpolatedPointByDist(distance, out position, out dir, out normal, out right);
 
                 transform.position = position;
 
@@ -401,7 +401,7 @@ public class Agent : MonoBehaviour {
         rigidBody.isKinematic = true;
 
         trackGroup = group;
-        distacne = 0;
+        distance = 0;
     }
 
     // Game logic functions

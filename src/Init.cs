@@ -160,7 +160,7 @@ public class Init : MonoBehaviour {
     public void InitFed()
     {
         // The old instance is dropped first so a retry starts fresh.
-        InstanceTemplate<Fed>.DestoryInstance();
+        InstanceTemplate<Fed>.DestroyInstance();
         InstanceTemplate<Fed>.instance.Init( BuildEnv.clientId, () =>
             {
                 // 初始化失败

@@ -1,5 +1,5 @@
 /// <summary>
-/// Lazy singleton holder: T.instance is made on first use; DestoryInstance drops it so the next use
+/// Lazy singleton holder: T.instance is made on first use; DestroyInstance drops it so the next use
 /// makes a new one.
 /// </summary>
 public class InstanceTemplate<T> where T : class, new()
@@ -18,7 +18,7 @@ public class InstanceTemplate<T> where T : class, new()
         }
     }
 
-    public static void DestoryInstance()
+    public static void DestroyInstance()
     {
         var old = instance_ as InstanceTemplate<T>;
         instance_ = null;

@@ -23,7 +23,7 @@ public class MenuTab : MonoBehaviour {
     /// <summary>
     /// Lets the first selection, made by Start, happen without the tab-switch sound.
     /// </summary>
-    bool isFristTabSound = true;
+    bool isFirstTabSound = true;
 
 	// Use this for initialization
 	protected void Start () {
@@ -100,8 +100,8 @@ public class MenuTab : MonoBehaviour {
                     }
 
                     if (changed) {
-                        if (isFristTabSound) {
-                            isFristTabSound = false;
+                        if (isFirstTabSound) {
+                            isFirstTabSound = false;
                         } else {
                             AudioField.Play("s_screen_shift");
                         }

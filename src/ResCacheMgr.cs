@@ -264,7 +264,7 @@ public class ResCacheMgr : InstanceTemplate<ResCacheMgr>
 
             // Locale Icon
 
-            Sprite[] spArrary = null;
+            Sprite[] spArray = null;
 
             string Language = string.Empty;
 
@@ -285,20 +285,20 @@ public class ResCacheMgr : InstanceTemplate<ResCacheMgr>
             {
 
                 var localeImagePath = "Icons/ZHS/" + Path.GetFileNameWithoutExtension(shortImagePath) + "__ZHS";
-                spArrary = LoadAll<Sprite>(localeImagePath, false);
-                if (spArrary != null && spArrary.Length > 0)
+                spArray = LoadAll<Sprite>(localeImagePath, false);
+                if (spArray != null && spArray.Length > 0)
                 {
                     spriteName += "__ZHS";
                 }
             }
-            if (spArrary == null || spArrary.Length == 0)
+            if (spArray == null || spArray.Length == 0)
             {
-                spArrary = LoadAll<Sprite>(shortImagePath, false);
+                spArray = LoadAll<Sprite>(shortImagePath, false);
             }
 
             // Names are compared case-insensitively; without a match the placeholder is returned.
             spriteName = spriteName.ToLower();
-            foreach (var sp in spArrary)
+            foreach (var sp in spArray)
             {
                 if (sp.name.ToLower() == spriteName)
                 {

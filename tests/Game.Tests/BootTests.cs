@@ -15,7 +15,7 @@ namespace Game.Tests
         [Fact]
         public void Boot()
         {
-            InstanceTemplate<PointcutMgr>.DestoryInstance();
+            InstanceTemplate<PointcutMgr>.DestroyInstance();
             Lua.scriptLoader = null;
             Lua.typeLoader = null;
             Scene.Boot();

@@ -90,7 +90,7 @@ namespace Game.Tests
             Dlc.maxDownloadThread = 2;
             Assert.False(dlc.hasAnyDownloadings);
             Assert.Equal(1f, dlc.progress);
-            Dlc.DestoryInstance();
+            Dlc.DestroyInstance();
             Dlc.instance.Initialize();
             Assert.True(Dlc.instance.allowDownload);
         }
@@ -99,7 +99,7 @@ namespace Game.Tests
         public void ControllerFollowsDownloadsUntilDestroyed()
         {
             Scene.Clear();
-            Dlc.DestoryInstance();
+            Dlc.DestroyInstance();
             var go = new GameObject("DlcController");
             var controller = go.AddComponent<DlcController>();
             Assert.Same(controller, DlcController.current);
@@ -113,7 +113,7 @@ namespace Game.Tests
         [Fact]
         public void SoundPackReloadsSoundTable()
         {
-            SoundMgr.DestoryInstance();
+            SoundMgr.DestroyInstance();
             SoundEvent shift = null;
             Boot(() =>
             {

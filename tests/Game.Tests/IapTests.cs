@@ -17,7 +17,7 @@ namespace Game.Tests
 
         void Boot()
         {
-            InstanceTemplate<PurchaseMgr>.DestoryInstance();
+            InstanceTemplate<PurchaseMgr>.DestroyInstance();
             Scene.StartServer();
             Scene.Boot();
             mgr = PurchaseMgr.instance;

@@ -20,7 +20,7 @@ namespace Game.Tests
 
         static ResCacheMgr Boot()
         {
-            ResCacheMgr.DestoryInstance();
+            ResCacheMgr.DestroyInstance();
             Scene.Boot();
             return ResCacheMgr.instance;
         }
@@ -158,7 +158,7 @@ namespace Game.Tests
             RenderTexture.ReleaseTemporary(rt);
             Assert.NotSame(rt, mi.DoInspector(null, false));
             Assert.Same(rt, mi.DoInspector(null));
-            RTManager.DestoryInstance();
+            RTManager.DestroyInstance();
             mi.InspectorVehicles("UI/P_InstantLoading:P_Preloader");
             Assert.True(Scene.StepUntil(() => !GameObject.FindGameObjectWithTag("ModelInspector")));
             Assert.Equal(256, RTManager.instance.GetRTByIndex(1).width);

@@ -44,9 +44,9 @@ namespace Game.Tests
             {
                 StartServer();
             }
-            InstanceTemplate<DlcMgr>.DestoryInstance();
-            Dlc.DestoryInstance();
-            ResCacheMgr.DestoryInstance();
+            InstanceTemplate<DlcMgr>.DestroyInstance();
+            Dlc.DestroyInstance();
+            ResCacheMgr.DestroyInstance();
             var init = Boot();
             before?.Invoke();
             init.InitFed();

@@ -18,7 +18,7 @@ public class SoundTests
     {
         if (boot)
         {
-            SoundMgr.DestoryInstance();
+            SoundMgr.DestroyInstance();
             Scene.BootDlc();
         }
         var go = new GameObject("field");
@@ -45,7 +45,7 @@ public class SoundTests
     [Fact]
     public void SoundMgrVolumesTableAndMute()
     {
-        InstanceTemplate<SoundMgr>.DestoryInstance();
+        InstanceTemplate<SoundMgr>.DestroyInstance();
         Scene.BootDlc();
         PlayerPrefs.SetFloat("Vol1", 0.5f);
         var m = SoundMgr.instance;

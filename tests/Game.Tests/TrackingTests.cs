@@ -32,7 +32,7 @@ namespace Game.Tests
 
         static Tracking Booted()
         {
-            InstanceTemplate<Tracking>.DestoryInstance();
+            InstanceTemplate<Tracking>.DestroyInstance();
             Scene.Boot();
             return Tracking.instance;
         }
