@@ -116,8 +116,8 @@ public class Dlc : InstanceTemplate<Dlc>
 	// 资源管理系统
 	public bool CheckBundleUpdate(string bundleName, Action<Action> onDlcUpdateWithoutPermission = null)
 	{
-		var bundle_ = InstanceTemplate<DlcMgr>.instance.GetBundleInfo(bundleName);
-		if (bundle_ != null && !bundle_.downloaded)
+		var bundle = InstanceTemplate<DlcMgr>.instance.GetBundleInfo(bundleName);
+		if (bundle != null && !bundle.downloaded)
 		{
 			if (allowDownload)
 			{

@@ -266,14 +266,14 @@ public class ResCacheMgr : InstanceTemplate<ResCacheMgr>
 
             Sprite[] spArray = null;
 
-            string Language = string.Empty;
+            string language = string.Empty;
 
             switch (Application.systemLanguage)
             {
                 case SystemLanguage.Chinese:
                 case SystemLanguage.ChineseSimplified:
                 case SystemLanguage.ChineseTraditional:
-                    Language = "ZHS";
+                    language = "ZHS";
                     break;
                 default:
                     break;
@@ -281,7 +281,7 @@ public class ResCacheMgr : InstanceTemplate<ResCacheMgr>
 
             // On Chinese systems "Icons/ZHS/a__ZHS" is tried first; if it has sprites the sprite
             // name gets the same "__ZHS" suffix.
-            if (Language == "ZHS")
+            if (language == "ZHS")
             {
 
                 var localeImagePath = "Icons/ZHS/" + Path.GetFileNameWithoutExtension(shortImagePath) + "__ZHS";

@@ -19,13 +19,13 @@ public class ResMgr {
     }
 
     public static byte[] LoadBytes(string uri) {
-        var bytes = Resources.Load<TextAsset>(uri);
-        return bytes.bytes;
+        var asset = Resources.Load<TextAsset>(uri);
+        return asset.bytes;
     }
 
     public static string LoadString(string uri) {
-        var bytes = Resources.Load<TextAsset>(uri);
-        return bytes.text;
+        var asset = Resources.Load<TextAsset>(uri);
+        return asset.text;
     }
 
     public static AudioClip LoadSound(string uri) {

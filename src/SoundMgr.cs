@@ -247,10 +247,10 @@ public class SoundMgr : InstanceTemplate<SoundMgr>
         if (!cachedMixerGroups.TryGetValue(id, out group))
         {
             AudioMixer mixer = SoundMgr.GetMixer();
-            AudioMixerGroup[] mixerGroup = mixer.FindMatchingGroups(id);
-            if (mixerGroup != null) {
-                if (mixerGroup.Length > 0) {
-                    group = mixerGroup[0];
+            AudioMixerGroup[] mixerGroups = mixer.FindMatchingGroups(id);
+            if (mixerGroups != null) {
+                if (mixerGroups.Length > 0) {
+                    group = mixerGroups[0];
                     cachedMixerGroups.Add(id, group);
                 }
             }

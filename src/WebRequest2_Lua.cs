@@ -47,10 +47,10 @@ public class WebRequest2_Lua {
 
         var localComplete = complete.Retain();
         WebRequest2.Post(new Uri(url), function, parameterDict,
-            (s, ResCode, payload, cookies, headers, localContext) => {
+            (s, resCode, payload, cookies, headers, localContext) => {
                 // True and the payload text only for transport success plus HTTP 200; any other
                 // outcome calls back with false alone.
-                if (s == WebExceptionStatus.Success && ResCode == HttpStatusCode.OK) {
+                if (s == WebExceptionStatus.Success && resCode == HttpStatusCode.OK) {
                     localComplete.Invoke(true, payload.ToString());
                 } else {
                     localComplete.Invoke(false);
