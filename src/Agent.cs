@@ -211,7 +211,6 @@ public class Agent : MonoBehaviour {
                 Quaternion rot = Quaternion.LookRotation(dir, normal);
                 transform.rotation = Quaternion.Slerp(transform.rotation, rot, Time.deltaTime * rotSpeed);
 
-                Vector3 cameraPos = cam.transform.position;
                 cam.transform.position = cameraOffset + transform.position;
             }
         } else if (motoState == MotoState.Pause) {
@@ -315,7 +314,7 @@ public class Agent : MonoBehaviour {
     private void OnTriggerEnter(Collider other) {
         if (motoState == MotoState.Move) {
             if (other.tag == "Disk") {
-                GameObject fx = Object.Instantiate(fxEatCoin) as GameObject;
+                GameObject fx = Object.Instantiate(fxEatCoin);
                 fx.transform.position = other.transform.position;
                 Object.Destroy(fx, 1.5f);
 

@@ -49,12 +49,12 @@ public class CommonResource : MonoBehaviour {
 	/// </summary>
 	public GameObject CreateEndTrack()
 	{		
-		return (GameObject)Instantiate(prefabTracks[prefabTracks.Length-1]);
+		return Instantiate(prefabTracks[prefabTracks.Length-1]);
 	}
 
 	public GameObject CreateStartTrack ()
 	{
-		return (GameObject)Instantiate(prefabTracks[prefabTracks.Length-2]);
+		return Instantiate(prefabTracks[prefabTracks.Length-2]);
 	}
 	
 	/// <summary>
@@ -62,7 +62,7 @@ public class CommonResource : MonoBehaviour {
 	/// </summary>
 	public GameObject CreateTrack(int idx)
 	{
-		return (GameObject)Instantiate(prefabTracks[idx]);
+		return Instantiate(prefabTracks[idx]);
 	}
 	
 }

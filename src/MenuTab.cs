@@ -33,13 +33,13 @@ public class MenuTab : MonoBehaviour {
 			for(int i =0;i < prefabTabs.Length;i++)
 			{
                 GameObject prefab = prefabTabs[i];
-                GameObject go = (GameObject)Instantiate(prefab);
+                GameObject go = Instantiate(prefab);
                 go.transform.SetParent(content.transform, false);
 
 			    tabContents.Add(go);
                 go.SetActive(true);
 				
-				GameObject instance = (GameObject)Instantiate(prefabTabToggle);
+				GameObject instance = Instantiate(prefabTabToggle);
                 instance.transform.SetParent(tabs.transform, false);
                 RectTransform trans = instance.GetComponent<RectTransform>();
 			    Vector2 newPos = trans.anchoredPosition;
@@ -142,7 +142,6 @@ public class MenuTab : MonoBehaviour {
     /// </summary>
     public void AddTabPrefab(GameObject prefab, object param) {
         List<GameObject> list = new List<GameObject>();
-        List<object> plist = new List<object>();
         if (prefabTabs != null) {
             list.AddRange(prefabTabs);
         }

@@ -91,7 +91,6 @@ public class ObsAgent {
     [MonoPInvokeCallback(typeof(Api.lua_CFunction))]
     static int Update_Lua(System.IntPtr L) {
         ObsAgent agent  = (ObsAgent)Lua.ObjectAtInternal(L, Api.lua_upvalueindex(1));
-        GameObject obj = agent.gameObject;
 
 
         return 0;

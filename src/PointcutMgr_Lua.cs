@@ -24,7 +24,7 @@ class PointcutMgr_Lua
                     var value = Init.luaVm.ValueAt(-1);
                     // Each key names one of the pointcut's limitations; each value must be a whole
                     // number: a fraction arrives as a double and the (int) unboxing throws.
-                    currentValues[key].currentValue = (float)(int)value;
+                    currentValues[key].currentValue = (int)value;
                     lua.Api.lua_pop(Init.luaVm, 1);
                 }
                 // Pops the parameter table after iteration, leaving the Lua stack balanced.

@@ -110,8 +110,6 @@ namespace m {
         /// bundled file is read instead.
         /// </summary>
         public static JSONClass ReadJsonFile(string name, bool unenc = false) {
-            JSONClass jc = null;
-
             string version = ReadJsonVersion(name);
             string strJsonPath;
             if (HotUpdateJsonFileExists(name, version, out strJsonPath)) {
@@ -129,9 +127,7 @@ namespace m {
                 }
             }
 
-            jc = JsonDataReader.ReadJsonFile(name, unenc);
-
-            return jc;
+            return JsonDataReader.ReadJsonFile(name, unenc);
         }
 
         /// <summary>
